@@ -94,7 +94,7 @@ namespace PW_ZALLERA
 
             SynchDialogFromSettings(uiManager);
 
-            PWUtils.VerifyResolutionForAttachments(addMasterFilename: true);
+            PWUtils.VerifyResolutionForAttachments(verbose: true);
 
             if (DgnHelper.GetActiveDesignFile().IsReadOnly)
             {

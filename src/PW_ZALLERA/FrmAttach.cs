@@ -54,7 +54,7 @@ namespace PW_ZALLERA
 
                 // Kör den sökning som användaren har valt i Combobox
                 SavedSearch ss = (SavedSearch)comboBox_SavedSearches.SelectedItem;
-                Documents documents = ss.Execute();
+                Documents documents = PWQuery.documents = ss.Execute();
 
                 // Töm listbox:en med sökresultat
                 listBox_Documents.Items.Clear();

@@ -413,7 +413,7 @@ namespace PW_ZALLERA
             // rotated 205 degrees about Z.
             DgnModel sheetModel = DgnHelper.CreateSheetModel("Sheet", "ISO A3FF", new DRange2d(), 1000, true);
 
-            DgnHelper.AttachModel(sheetModel, DgnHelper.GetActiveModel().ModelName, vxNull, origo, rotation);
+            DgnHelper.AttachModel(sheetModel, DgnHelper.GetActiveModel().ModelName, vxNull, origo, rotation, 2);
         }
         public static void InitializeVariables(string unparsed)
         {
