@@ -78,9 +78,13 @@ public abstract class HostTest
         System.Windows.Forms.Application.Idle += idle;
     }
 
-    /// <summary>Answers the next message box with the given button.</summary>
+    /// <summary>Answers the next message box with the given button and records its message.</summary>
     protected static void Answer(DialogResult answer, List<string> texts = null) =>
-        WhenShown("MessageBoxForm", f => { texts?.Add(string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + f.Text); f.DialogResult = answer; });
+        WhenShown("MessageBoxForm", f => { texts?.Add(MessageText(f)); f.DialogResult = answer; });
+
+    /// <summary>The message of a message box: Mono draws it, so no control holds it.</summary>
+    protected static string MessageText(Form box) =>
+        (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
 
     /// <summary>Runs the test body on a WinForms (STA) thread and closes what it left open.</summary>
     protected static void Ui(Action body)
