@@ -22,6 +22,25 @@ public partial class PWSearch
          }
 
       /// <summary>
+      /// The "Documents" table the searches return, with the columns of the file's other searches.
+      /// </summary>
+      private static System.Data.DataTable NewDocumentsTable()
+         {
+            System.Data.DataTable dataTable = new System.Data.DataTable("Documents");
+
+            dataTable.Columns.Add("DocumentGUID", System.Type.GetType("System.String"));
+            dataTable.Columns.Add("DocumentName", System.Type.GetType("System.String"));
+            dataTable.Columns.Add("DocumentFileName", System.Type.GetType("System.String"));
+            dataTable.Columns.Add("DocumentDescription", System.Type.GetType("System.String"));
+            dataTable.Columns.Add("DocumentUpdateDate", System.Type.GetType("System.String"));
+            dataTable.Columns.Add("DocumentVersion", System.Type.GetType("System.String"));
+            dataTable.Columns.Add("ProjectId", System.Type.GetType("System.Int32"));
+            dataTable.Columns.Add("DocumentId", System.Type.GetType("System.Int32"));
+            dataTable.Columns.Add("ProjectPath", System.Type.GetType("System.String"));
+            return dataTable;
+         }
+
+      /// <summary>
       /// Runs the saved query of that name (the first one when several share it) and returns one
       /// row per hit. A name no query has gives an empty table.
       /// </summary>
@@ -40,17 +59,7 @@ public partial class PWSearch
             int iTotalReturned = queryId == 0 ? 0 : PWWrapper.aaApi_SelectDocumentsBySavedQuery(queryId);
             BPSUtilities.WriteLog("Returned {0} matches", iTotalReturned);
 
-            System.Data.DataTable dataTable = new System.Data.DataTable("Documents");
-
-            dataTable.Columns.Add("DocumentGUID", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentName", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentFileName", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentDescription", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentUpdateDate", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentVersion", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("ProjectId", System.Type.GetType("System.Int32"));
-            dataTable.Columns.Add("DocumentId", System.Type.GetType("System.Int32"));
-            dataTable.Columns.Add("ProjectPath", System.Type.GetType("System.String"));
+            System.Data.DataTable dataTable = NewDocumentsTable();
 
             for (int i = 0; i < iTotalReturned; i++)
             {
@@ -140,17 +149,7 @@ public partial class PWSearch
             }
             BPSUtilities.WriteLog("Returned {0} matches", iTotalReturned);
 
-            System.Data.DataTable dataTable = new System.Data.DataTable("Documents");
-
-            dataTable.Columns.Add("DocumentGUID", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentName", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentFileName", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentDescription", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentUpdateDate", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("DocumentVersion", System.Type.GetType("System.String"));
-            dataTable.Columns.Add("ProjectId", System.Type.GetType("System.Int32"));
-            dataTable.Columns.Add("DocumentId", System.Type.GetType("System.Int32"));
-            dataTable.Columns.Add("ProjectPath", System.Type.GetType("System.String"));
+            System.Data.DataTable dataTable = NewDocumentsTable();
 
             DataColumn[] keyColumns = new DataColumn[1];
             keyColumns[0] = dataTable.Columns["DocumentGUID"];
