@@ -297,7 +297,12 @@ namespace UStation
             if (line.Equals("exit", StringComparison.OrdinalIgnoreCase))
                 Close();
             else if (line.Length > 0)
+            {
                 Session.Instance.Keyin(line);
+                // Under Mono a modal dialog that ends by hiding itself (ClippingDialog's Select Shape)
+                // leaves the other windows disabled; the key-in has returned, so take input again.
+                Enabled = true;
+            }
         }
     }
 }
