@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET.InteropServices;
 using PW_ZALLERA;
+using SettingsManager;
 using UStation;
 using Xunit;
 
@@ -235,6 +236,21 @@ public class DialogTests : HostTest
         Assert.Equal("Nivåer", below);
         Assert.Equal(42, dialog.Project.ProjectId);
         Assert.Equal("Ritningar", dialog.Project.Name);
+    });
+
+    /// <summary>A settings file read again by Load takes writes by section name; a missing section holds no key.</summary>
+    [Fact]
+    public void SettingsReadAgainTakeWritesBySectionName() => Ui(() =>
+    {
+        Start();
+        var settings = new UserSettingsManager("AttachFrame");
+        settings.CreateSection("Options");
+        settings.Save();
+        Assert.True(settings.Load());
+        Assert.True(settings.SetKeyValue("Clip", "False", "Options"));
+        settings.Save();
+        Assert.Equal("False", new UserSettingsManager("AttachFrame").GetValue("Clip", "Options"));
+        Assert.False(settings.KeyExists("Clip", "Saknas"));
     });
 
     /// <summary>

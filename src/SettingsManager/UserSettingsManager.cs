@@ -133,6 +133,7 @@ namespace SettingsManager
                 string msg = "Found settings file '" + xmlFile_ + "'";
                 MessageCenter.Instance.ShowMessage(MessageType.Debug, msg, msg, MessageAlert.None);
                 dom_ = XDocument.Load(xmlFile_);
+                utilities_ = new SectionUtils(Root);
             }
 
             return loaded;
@@ -161,8 +162,7 @@ namespace SettingsManager
                 dom_ = MakeDom(appName);
             }
 
-            // SectionUtils is given the root element once. If Load later replaces dom_, it still
-            // points at the old tree.
+            // SectionUtils is given the root element; Load gives it the new root whenever it replaces dom_.
             utilities_ = new SectionUtils(Root);
             ui_ = new UserInterface(this);
         }
@@ -311,7 +311,7 @@ namespace SettingsManager
 
             if (pair != null)
             {
-                return (string)pair.Attribute(DefaultValueName);
+                return (string)pair.Attribute(DefaultValueName) ?? string.Empty;
             }
 
             return string.Empty;
@@ -340,7 +340,7 @@ namespace SettingsManager
             if (pair != null)
             {
                 int result = defaultValue;
-                if (Int32.TryParse(pair.Attribute(DefaultValueName).Value, out result))
+                if (Int32.TryParse((string)pair.Attribute(DefaultValueName), out result))
                 {
                     return result;
                 }
@@ -372,7 +372,7 @@ namespace SettingsManager
             if (pair != null)
             {
                 bool result = defaultValue;
-                if (Boolean.TryParse(pair.Attribute(DefaultValueName).Value, out result))
+                if (Boolean.TryParse((string)pair.Attribute(DefaultValueName), out result))
                 {
                     return result;
                 }
@@ -407,7 +407,7 @@ namespace SettingsManager
         public bool KeyExists(string key, string sectionName, string dataName = DefaultDataName, XElement parent = null)
         {
             XElement section = utilities_.Section(sectionName, parent);
-            return KeyExists(key, section, dataName);
+            return section != null && KeyExists(key, section, dataName);
         }
     }
 }

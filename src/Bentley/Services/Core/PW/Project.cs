@@ -25,9 +25,7 @@ namespace Bentley.Services.Core.PW
             else
             {
                 splitted.RemoveAt(splitted.Count - 1);
-                // The parent path is joined back with "//", not the backslash it was split on. For
-                // example, "A\B\C" gives "A//B" for the lookup.
-                string parentPath = splitted.Aggregate((a, b) => a + "//" + b);
+                string parentPath = splitted.Aggregate((a, b) => a + "\\" + b);
 
                 ParentId = PWWrapper.GetProjectNoFromPathNoCase(parentPath);
             }
