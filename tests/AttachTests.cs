@@ -139,6 +139,39 @@ public class AttachTests : HostTest
         NoKeyinFailed();
     });
 
+    /// <summary>With no drawing template and no local regions, local mode falls back to no region and the drawing option stays off.</summary>
+    [Fact]
+    public void AttachFiles_OffersOnlyTheRegionsThereAre() => Ui(() =>
+    {
+        Start(editCfg: cfg =>
+        {
+            string drawing = Path.Combine(Work, "dms00042/plan1.dgn");
+            File.WriteAllText(drawing, Regex.Replace(File.ReadAllText(drawing), "<[^>]* gg=[^>]*>", ""));
+            return Drop(cfg, "PWADM_DRAWING_TEMPLATE");
+        });
+        Form form = Open("ATTACH FILES", Files);
+        var local = Find<CheckBox>(form, "_localRegionCheckBox");
+        local.Checked = true;
+        Assert.True(Find<RadioButton>(form, "_noRegionRadioButton").Checked);
+        local.Checked = false;
+        Assert.False(Find<RadioButton>(form, "_drawingRegionRadioButton").Enabled);
+        Assert.True(Find<RadioButton>(form, "_modelRegionRadioButton").Checked);
+        form.Close();
+    });
+
+    /// <summary>A region search through ProjectWise that fails is reported and keeps the dialog open.</summary>
+    [Fact]
+    public void AttachFiles_FailedSpatialSearchKeepsTheDialogOpen() => UiAnswering(texts =>
+    {
+        Start(editCfg: cfg => cfg.Replace("PWADM_PW_SPATIALREGIONS = false", "PWADM_PW_SPATIALREGIONS = true"));
+        Form form = Open("ATTACH FILES", Files);
+        Click(form, "_okButton");
+        Assert.Equal("Spatial searches are not implemented for MicroStation CONNECT.", texts.First());
+        Assert.Empty(AttachNames);
+        Assert.True(OpenForm(Files)?.Visible);
+        NoKeyinFailed();
+    });
+
     [Fact]
     public void AttachFiles_ShapePickedWithXySelectsTheModelRegion() => Ui(() =>
     {

@@ -24,26 +24,6 @@ public class DialogTests : HostTest
 
     static void NoError() => Assert.DoesNotContain(Messages, m => m.StartsWith("Error"));
 
-    /// <summary>
-    /// Ui, with every message box answered OK and its text (Mono draws it; no control holds it) kept
-    /// in the list the body gets, so an unexpected box fails the test instead of hanging it.
-    /// </summary>
-    static void UiAnswering(Action<List<string>> body) => Ui(() =>
-    {
-        var texts = new List<string>();
-        EventHandler idle = (s, e) =>
-        {
-            Form box = OpenForm("MessageBoxForm");
-            if (box == null || !box.Visible || box.DialogResult == DialogResult.OK)
-                return;
-            texts.Add(MessageText(box));
-            box.DialogResult = DialogResult.OK;
-        };
-        System.Windows.Forms.Application.Idle += idle;
-        try { body(texts); }
-        finally { System.Windows.Forms.Application.Idle -= idle; }
-    });
-
     /// <summary>WhenShown, closing the dialog if the drive left it open, so a wrong path fails instead of hanging.</summary>
     static void Drive(string typeName, Action<Form> drive) =>
         WhenShown(typeName, f => { try { drive(f); } finally { if (f.Visible) f.Close(); } });
@@ -126,6 +106,40 @@ public class DialogTests : HostTest
         NoError();
     });
 
+    /// <summary>
+    /// With no frame or drawing template and no local regions, local mode leaves no region chosen and
+    /// the drawing option stays off when it ends; OK then keeps the dialog open, and the fence clips.
+    /// </summary>
+    [Fact]
+    public void ClipModelsOffersOnlyTheRegionsThereAre() => UiAnswering(texts =>
+    {
+        Start(editCfg: cfg =>
+        {
+            string drawing = Path.Combine(Work, "dms00042/plan1.dgn");
+            File.WriteAllText(drawing, Regex.Replace(File.ReadAllText(drawing), "<[^>]* gg=[^>]*>", ""));
+            return cfg.Replace("PWADM_FRAMES =", "#").Replace("PWADM_DRAWING_TEMPLATE =", "#");
+        });
+        Keyin("PW_ZALLERA ATTACH MODELSHAPES");
+        bool drawingOffered = true, stayedOpen = false;
+        Drive("ClippingDialog", f =>
+        {
+            var local = Find<CheckBox>(f, "_localRegionCheckBox");
+            local.Checked = true;
+            local.Checked = false;
+            drawingOffered = Find<RadioButton>(f, "_drawingRegionRadioButton").Enabled;
+            local.Checked = true;
+            Find<Button>(f, "_okButton").PerformClick();
+            stayedOpen = f.Visible;
+            Find<RadioButton>(f, "_fenceRegionRadioButton").Checked = true;
+            Find<Button>(f, "_okButton").PerformClick();
+        });
+        Keyin("PW_ZALLERA CLIP MODELS");
+        Assert.False(drawingOffered);
+        Assert.True(stayedOpen);
+        Assert.Equal(new[] { "Attachment clipped: " + ModelShapes + " " + FenceUors }, Messages.Where(m => m.StartsWith("Attachment clipped")));
+        Assert.DoesNotContain(Messages, m => m.Contains("Key-in failed"));
+    });
+
     [Fact]
     public void RenameModelsGivesModell2AValidName() => UiAnswering(texts =>
     {
@@ -146,7 +160,7 @@ public class DialogTests : HostTest
 
     /// <summary>
     /// The names offered are the file's lines but its comment; a name another model holds is refused
-    /// ("not unique"), or with another description only that model's description is changed.
+    /// ("not unique") whatever the description; the model holding it changes only its description.
     /// </summary>
     [Fact]
     public void RenameModelsRefusesATakenName() => UiAnswering(texts =>
@@ -164,10 +178,14 @@ public class DialogTests : HostTest
             Find<Button>(f, "_assignNameButton").PerformClick();
             description.Text = "Ny beskrivning";
             Find<Button>(f, "_assignNameButton").PerformClick();
+            Find<ListBox>(f, "_currentModelsListBox").SelectedItem = "Default\tPlanmodell";
+            description.Text = "Ny beskrivning";
+            Find<Button>(f, "_assignNameButton").PerformClick();
         });
         Keyin("PW_ZALLERA RENAME MODELS");
         Assert.Equal(new[] { "Bro", "Default", "Ledningar", "Sektioner", "Väg" }, offered);
-        Assert.Equal(new[] { "Selected Model Name (Default) is not unique.", "Only Descrition will be updated!" }, texts);
+        Assert.Equal(new[] { "Selected Model Name (Default) is not unique.", "Selected Model Name (Default) is not unique.",
+            "Only Descrition will be updated!" }, texts);
         Assert.DoesNotContain(Messages, m => m.StartsWith("Model renamed"));
         var models = Utilities.ComApp.ActiveDesignFile.Models.Cast<ModelReference>().ToList();
         Assert.Equal("Ny beskrivning", models.Single(m => m.Name == "Default").Description);

@@ -104,6 +104,26 @@ public abstract class HostTest
             System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
     }
 
+    /// <summary>
+    /// Ui, with every message box answered OK and its text (Mono draws it; no control holds it) kept
+    /// in the list the body gets, so an unexpected box fails the test instead of hanging it.
+    /// </summary>
+    protected static void UiAnswering(Action<List<string>> body) => Ui(() =>
+    {
+        var texts = new List<string>();
+        EventHandler idle = (s, e) =>
+        {
+            Form box = OpenForm("MessageBoxForm");
+            if (box == null || !box.Visible || box.DialogResult == DialogResult.OK)
+                return;
+            texts.Add(MessageText(box));
+            box.DialogResult = DialogResult.OK;
+        };
+        System.Windows.Forms.Application.Idle += idle;
+        try { body(texts); }
+        finally { System.Windows.Forms.Application.Idle -= idle; }
+    });
+
     static void CopyFolder(string from, string to)
     {
         foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))

@@ -85,7 +85,7 @@ namespace PW_ZALLERA
 
                 if (_previewResultsCheckBox.Checked)
                 {
-                    var preview = new AttachmentPreviewDialog { DocumentList = documentList };
+                    using (var preview = new AttachmentPreviewDialog { DocumentList = documentList })
                     if (preview.ShowDialog(this) == DialogResult.Cancel)
                         return;
                 }

@@ -672,7 +672,8 @@ namespace PW_ZALLERA
 
         /// <summary>
         /// Combo values are restored by key. Items were loaded beforehand, so restored selections
-        /// can raise their change handlers, such as the region-to-scale update.
+        /// can raise their change handlers, such as the region-to-scale update. The local regions
+        /// box comes before the region, since it picks the list the region is found in.
         /// </summary>
         private void SynchDialogFromSettings(UserSettingsManager mgr)
         {
@@ -683,8 +684,8 @@ namespace PW_ZALLERA
 
                 ui.SynchComboBoxFromSettings(KeyComboSavedSearch, _searchesComboBox, null, null);
                 ui.SynchCheckBoxFromSettings(KeyCheckNoSavedSearch, _noSearchesToggleButton, SectionCheckOptions);
-                ui.SynchComboBoxFromSettings(KeyComboRegion, _drawingRegionComboBox, null, null);  
                 ui.SynchCheckBoxFromSettings(KeyCheckUseLocalRegions, _localRegionCheckBox, SectionCheckOptions);  
+                ui.SynchComboBoxFromSettings(KeyComboRegion, _drawingRegionComboBox, null, null);  
                 ui.SynchComboBoxFromSettings(KeyComboFrame, _frameSizeComboBox, null, null);
                 ui.SynchTextBoxFromSettings(KeyTextScale, _frameScale, null);
                 ui.SynchCheckBoxFromSettings(KeyCheckUseTitleBlock, _addTitleBlock, SectionCheckOptions);

@@ -115,7 +115,8 @@ namespace PW_ZALLERA
                 _drawingRegionComboBox.Enabled = false;
                 _drawingRegionRadioButton.Enabled = false;
                 _drawingRegionRadioButton.Text = "-";
-                _modelRegionRadioButton.Checked = true;
+                _modelRegionRadioButton.Checked = _modelRegionRadioButton.Enabled = _modelRegionComboBox.Items.Count > 0;
+                _noRegionRadioButton.Checked = !_modelRegionRadioButton.Checked;
                 _modelRegionRadioButton.Text = @"Select Region:";
             }
             else 
@@ -127,12 +128,12 @@ namespace PW_ZALLERA
                 _selectShapeModButton.Enabled = true;
                 _selectShapeDrwButton.Enabled = false;
                 _drawingRegionComboBox.Enabled = false;
-                _drawingRegionRadioButton.Enabled = true;
+                _drawingRegionRadioButton.Enabled = _drawingRegionComboBox.Items.Count > 0;
                 _drawingRegionRadioButton.Text = @"Drawing Region:";
                 _modelRegionRadioButton.Text = @"Model Region:";
-                _modelRegionRadioButton.Checked = true;
+                _modelRegionRadioButton.Checked = _modelRegionRadioButton.Enabled = _modelRegionComboBox.Items.Count > 0;
                 _drawingRegionRadioButton.Checked = false;
-                _noRegionRadioButton.Checked = false;
+                _noRegionRadioButton.Checked = !_modelRegionRadioButton.Checked;
             }
         }
 
@@ -492,6 +493,7 @@ namespace PW_ZALLERA
                 {
                     var preview = new AttachmentPreviewDialog { DocumentList = documentList };
                     var r = preview.ShowDialog(this);
+                    preview.Dispose();
                     // cancel
                     if (r == DialogResult.Cancel)
                         return;
@@ -530,6 +532,9 @@ namespace PW_ZALLERA
                         documentList = SearchWithRegion(search, _drawingRegionComboBox, clipBoundary);
                     }
 
+                    if (documentList == null)
+                        return;
+
                     // Cleanup results
                     documentList.FilterOutCurrentDocument();
                     documentList.FilterOutModelAndDrawingTemplates();
@@ -540,6 +545,7 @@ namespace PW_ZALLERA
                         // preview results, maybe apply more filters
                         var preview = new AttachmentPreviewDialog { DocumentList = documentList };
                         var r = preview.ShowDialog(this);
+                        preview.Dispose();
                         // cancel
                         if (r == DialogResult.Cancel)
                             return;
@@ -599,6 +605,7 @@ namespace PW_ZALLERA
                         // preview results, maybe apply more filters
                         var preview = new AttachmentPreviewDialog { DocumentList = documentList };
                         var r = preview.ShowDialog(this);
+                        preview.Dispose();
                         // cancel
                         if (r == DialogResult.Cancel)
                             return;

@@ -132,7 +132,7 @@ namespace PW_ZALLERA
                 this._drawingRegionComboBox.Enabled = false;
                 this._drawingRegionRadioButton.Enabled = false;
                 this._drawingRegionRadioButton.Text = "-";
-                this._modelRegionRadioButton.Checked = true;
+                this._modelRegionRadioButton.Checked = this._modelRegionRadioButton.Enabled = this._modelRegionComboBox.Items.Count > 0;
                 this._modelRegionRadioButton.Text = "Select Region:";
 
             }
@@ -146,10 +146,10 @@ namespace PW_ZALLERA
                 this._selectShapeModButton.Enabled = true;
                 this._selectShapeDrwButton.Enabled = false;
                 this._drawingRegionComboBox.Enabled = false;
-                this._drawingRegionRadioButton.Enabled = true;
+                this._drawingRegionRadioButton.Enabled = this._drawingRegionComboBox.Items.Count > 0;
                 this._drawingRegionRadioButton.Text = "Drawing Region:";
                 this._modelRegionRadioButton.Text = "Model Region:";
-                this._modelRegionRadioButton.Checked = true;
+                this._modelRegionRadioButton.Checked = this._modelRegionRadioButton.Enabled = this._modelRegionComboBox.Items.Count > 0;
                 this._drawingRegionRadioButton.Checked = false;
             }
         }
@@ -255,8 +255,8 @@ namespace PW_ZALLERA
                         continue;
                     }
                 }
-                // The frame attachment is skipped on every run, whatever the check boxes say.
-                if (att.AttachName == frameTemplate.AttachmentPath)
+                // The frame attachment, when configured, is skipped on every run, whatever the check boxes say.
+                if (frameTemplate != null && att.AttachName == frameTemplate.AttachmentPath)
                 {
                     continue;
                 }

@@ -71,7 +71,7 @@ namespace PW_ZALLERA
 
         private void button_Ok_Click(object sender, EventArgs e)
         {
-            // Uses PWQuery.documents, not the list shown.
+            // PWQuery.documents holds the result of the search listed.
             if (PWQuery.documents != null)
                 if (PWQuery.documents.Count > 0)
                 {

@@ -89,9 +89,9 @@ namespace PW_ZALLERA
                 // but we should still be able to update the a description
                 if (model.Name == _predefinedNamesComboBox.Text)
                 {
-                    // When the name is already taken, at most the description of the model holding
-                    // it is changed. The method then returns, so no rename happens.
-                    if (model.Description != _internalModelDescrTextBox.Text)
+                    // When the name is already taken, only the selected model holding it may have its
+                    // description changed. The method then returns, so no rename happens.
+                    if (model.Name + '\t' + model.Description == _currentModelsListBox.Text && model.Description != _internalModelDescrTextBox.Text)
                     {
                         MessageBox.Show(@"Only Descrition will be updated!");
                         model.Description = _internalModelDescrTextBox.Text;

@@ -96,6 +96,7 @@ namespace PW_ZALLERA
                     }
                     attachFrameDialog.SetAttachFrameDialogGG = graphicGroupNo;
                 }
+                Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp.CommandState.StartDefaultCommand();
             }
 
             // accepted is checked again after the acceptance branch, which leaves it true, so this
