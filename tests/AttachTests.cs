@@ -98,6 +98,7 @@ public class AttachTests : HostTest
         Assert.Contains(Messages, m => m.StartsWith("Element added to model Default: Cell Titelblock")
             && m.Contains("Name=\"plan1.dgn\"") && m.Contains("Description=\"Planritning väg 1\"") && m.Contains("Version=\"A\""));
         Assert.True(Printed("Model created: ISO A1 Sheet (Sheet)"));
+        Assert.Contains(Messages, m => m.StartsWith("Model info set: ISO A1 Sheet") && m.Contains("sheet \"ISO A1\" 841 x 594 Meter"));
         Assert.Null(OpenForm(Frame));
         NoKeyinFailed();
     });

@@ -25,11 +25,11 @@ public class KeyinTests : HostTest
         Assert.Equal(new[] { ModelTemplate, DrawingTemplate, LocalModels }, AttachNames);
     }
 
-    static void FillLogin(Form f, string datasource)
+    static void FillLogin(Form f, string datasource, string password = "hemligt")
     {
         Find<TextBox>(f, "textBoxDatasource").Text = datasource;
         Find<TextBox>(f, "textBoxUser").Text = "pwuser";
-        Find<TextBox>(f, "textBoxPassword").Text = "hemligt";
+        Find<TextBox>(f, "textBoxPassword").Text = password;
         Find<Button>(f, "buttonLogin").PerformClick();
     }
 
@@ -71,13 +71,14 @@ public class KeyinTests : HostTest
     });
 
     [Fact]
-    public void LoginKeepsDialogOpenOnWrongDatasourceThenLogsIn() => Ui(() =>
+    public void LoginKeepsDialogOpenOnWrongDatasourceOrPasswordThenLogsIn() => Ui(() =>
     {
         Start();
         bool openAfterWrong = false, openAfterRight = true;
         WhenShown("FrmLogin", f =>
         {
             FillLogin(f, "Finns inte");
+            FillLogin(f, "Exempel", "fel");
             openAfterWrong = f.Visible;
             FillLogin(f, "Exempel");
             openAfterRight = f.Visible;
@@ -85,6 +86,7 @@ public class KeyinTests : HostTest
         Keyin("PW_ZALLERA LOGIN");
         Assert.True(openAfterWrong);
         Assert.True(Printed("Error: Login: "));
+        Assert.True(Printed("Error: Error User ID = 0"));
         Assert.False(openAfterRight);
         Assert.True(Printed("Info: Logged into Datasource Exempel with Username pwuser successfully."));
     });
@@ -168,6 +170,19 @@ public class KeyinTests : HostTest
         Assert.False(Failed);
     });
 
+    [Theory]
+    [InlineData("MODELS", new[] { ModelTemplate })]
+    [InlineData("TEMPLATES", new[] { LocalModels })]
+    public void DetachModelsOrTemplatesWithoutADrawingTemplate(string mode, string[] left) => Ui(() =>
+    {
+        Start(editCfg: cfg => cfg.Replace("PWADM_DRAWING_TEMPLATE =", "#"));
+        Keyin("PW_ZALLERA ATTACH MODELSHAPES");
+        Keyin("PW_ZALLERA ATTACH LOCALMODELS");
+        Keyin("PW_ZALLERA DETACH " + mode);
+        Assert.Equal(left, AttachNames);
+        Assert.False(Failed);
+    });
+
     [Fact]
     public void ClearCacheEmptiesIt() => Ui(() =>
     {
@@ -191,6 +206,13 @@ public class KeyinTests : HostTest
         Keyin("PW_ZALLERA VERIFY RESOLUTION");
         Assert.True(Printed(@"Info: " + WorkDir + @"dms00043\modellregioner.dgn UorsPerMaster: 100"));
         Assert.True(Printed("Info: One or more files has different settings than the master file."));
+
+        // A template that cannot be read counts as different too.
+        File.WriteAllText(stored, "no xml");
+        Messages.Clear();
+        Keyin("PW_ZALLERA VERIFY RESOLUTION");
+        Assert.True(Printed("Error: VerifyResolution: "));
+        Assert.True(Printed("Info: One or more files has different settings than the master file."));
     });
 
     [Fact]
@@ -198,8 +220,10 @@ public class KeyinTests : HostTest
     {
         Start();
         ConfigurationManager.DefineVariable("PWADM_MODEL_TEMPLATE", WorkDir + @"dms00043\ramar.dgn");
+        ConfigurationManager.DefineVariable("PWADM_SEARCH", WorkDir + "dms00043");
         Keyin("PW_ZALLERA INITIALIZE VARIABLES");
         Assert.Equal("3", ConfigurationManager.GetVariable("PWADM_MODEL_TEMPLATE_DOCUMENTID"));
+        Assert.Equal("43", ConfigurationManager.GetVariable("PWADM_SEARCH_PROJECT_ID"));
     });
 
     [Fact]

@@ -273,8 +273,8 @@ namespace PW_ZALLERA
       }
       /// <summary>
       /// Creates a Normal model whose 2D/3D mode and seed follow the active model. An existing
-      /// non-default model is deleted and recreated. If the name belongs to the default model,
-      /// nothing is done and false is returned.
+      /// non-default model is deleted and recreated when replaceExistingModel is set. Otherwise,
+      /// or if the name belongs to the default model, nothing is done and false is returned.
       /// </summary>
       public static bool CreateModel(string modelName, bool replaceExistingModel = true)
       {
@@ -302,7 +302,7 @@ namespace PW_ZALLERA
               }
               else
               {
-                  if (!ExistingModel.IsDefault)
+                  if (replaceExistingModel && !ExistingModel.IsDefault)
                   {
                       // delete it
                       if (file.DeleteModel(ExistingModel) == StatusInt.Success)
@@ -333,8 +333,8 @@ namespace PW_ZALLERA
       }
       /// <summary>
       /// paperSize is in master units and is converted with the active model's factor. Returns the
-      /// existing model unchanged when the name belongs to the default model, and null when
-      /// creation fails.
+      /// existing model unchanged when the name belongs to the default model or replaceExistingModel
+      /// is not set, and null when creation fails.
       /// </summary>
       public static DgnModel CreateSheetModel(string modelName, string formatName, DRange2d paperSize, double scale, bool replaceExistingModel = true)
       {
@@ -364,7 +364,7 @@ namespace PW_ZALLERA
                       sd.SetUnits(UnitDefinition.GetByName("Meter", true));
                       info.Description = "DRANOTRO Sheet";
                       info.AnnotationScaleFactor = (scale);
-                      
+                      info.SetSheetDefinition(sd);
 
                       // The edits on info take effect only once they are written back here. This
                       // must come before the view group is created for the model.
@@ -380,7 +380,7 @@ namespace PW_ZALLERA
               }
               else
               {
-                  if (!newModel.IsDefault)
+                  if (replaceExistingModel && !newModel.IsDefault)
                   {
                       // delete it
                       if (file.DeleteModel(newModel) == StatusInt.Success)
@@ -449,12 +449,12 @@ namespace PW_ZALLERA
       }
       #region Mastermodel needs Attachments
       /// <summary>
-      /// Searches the active model, not a passed-in one. The comparison ignores case, and the first
-      /// match wins.
+      /// Searches the given model, or the active model when none is given. The comparison ignores
+      /// case, and the first match wins.
       /// </summary>
-      public static DgnAttachment GetAttachmentFromLogical(string logicalName)
+      public static DgnAttachment GetAttachmentFromLogical(string logicalName, DgnModel model = null)
       {
-          DgnModel model = Session.Instance.GetActiveDgnModel();
+          model = model ?? Session.Instance.GetActiveDgnModel();
 
           foreach (DgnAttachment attach in model.GetDgnAttachments())
           {
@@ -489,7 +489,7 @@ namespace PW_ZALLERA
 
               DgnAttachmentLoadOptions ldOptions = new DgnAttachmentLoadOptions(true, true, false);
 
-              DgnAttachment existingTile = GetAttachmentFromLogical(logicalName);
+              DgnAttachment existingTile = GetAttachmentFromLogical(logicalName, baseModel);
 
               if (existingTile != null)
               {
@@ -621,7 +621,7 @@ namespace PW_ZALLERA
               {
                   // Library styles are marked with a leading "*". Styles from the current file
                   // come first, unmarked.
-                  if (!list.Contains(mS.Name))
+                  if (!list.Contains(mS.Name) && !list.Contains("*" + mS.Name))
                       list.Add("*" + mS.Name);
               }
           }

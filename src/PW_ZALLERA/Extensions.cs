@@ -192,9 +192,9 @@ namespace PW_ZALLERA
            (this DPoint2d cartesianPoint, string coordinateSystem)
         {
             Interop2.Application app = Utilities.ComApp;
-            double uorsPerMU = app.ActiveModelReference.UORsPerSubUnit;
+            double uorsPerMU = app.ActiveModelReference.UORsPerMasterUnit;
 
-            // Scales master-unit coordinates by UORsPerSubUnit into UORs before conversion. Z is
+            // Scales master-unit coordinates by UORsPerMasterUnit into UORs before conversion. Z is
             // 0.
             DPoint3d scaled = new DPoint3d(cartesianPoint.X * uorsPerMU, cartesianPoint.Y * uorsPerMU);
             Interop2.Point3d point; // to scaled uor
@@ -503,7 +503,7 @@ namespace PW_ZALLERA
                             if (!activeGlobalOrigin.Equals(modelReference.GlobalOrigin))
                             {
                                 if (verbose)
-                                    DgnHelper.ShowMessage(OutputMessagePriority.Info, fileName + " GlobalOrigin: " + modelReference.GlobalOrigin.X.ToString(), ", " + modelReference.GlobalOrigin.Y.ToString() + ", " + modelReference.GlobalOrigin.Z.ToString());
+                                    DgnHelper.ShowMessage(OutputMessagePriority.Info, fileName + " GlobalOrigin: " + modelReference.GlobalOrigin.X.ToString() + ", " + modelReference.GlobalOrigin.Y.ToString() + ", " + modelReference.GlobalOrigin.Z.ToString(), "");
 
                                 // The flag is set and checking continues, so verbose mode lists
                                 // every mismatch rather than only the first.
@@ -526,6 +526,7 @@ namespace PW_ZALLERA
             catch (Exception ex)
             {
                 DgnHelper.ShowMessage(OutputMessagePriority.Error, "VerifyResolution: " + ex.Message, "");
+                success = false;
             }
 
             if (success)

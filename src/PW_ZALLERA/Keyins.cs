@@ -279,14 +279,14 @@ namespace PW_ZALLERA
 
             foreach (Attachment attachment in attachmentList)
             {
-                // Templates are matched by exact AttachName against their attachment paths. Both
-                // template documents must be non-null here.
-                if (mode.Equals("MODELS") && (attachment.AttachName == documentDrawing.AttachmentPath || attachment.AttachName == documentModel.AttachmentPath))
+                // Templates are matched by exact AttachName against their attachment paths. A
+                // template that is not configured matches no attachment.
+                if (mode.Equals("MODELS") && (attachment.AttachName == documentDrawing?.AttachmentPath || attachment.AttachName == documentModel?.AttachmentPath))
                 {
                     continue;
                 }
 
-                if (mode.Equals("TEMPLATES") && (attachment.AttachName != documentDrawing.AttachmentPath && attachment.AttachName != documentModel.AttachmentPath))
+                if (mode.Equals("TEMPLATES") && (attachment.AttachName != documentDrawing?.AttachmentPath && attachment.AttachName != documentModel?.AttachmentPath))
                 {
                     continue;
                 }
@@ -388,6 +388,7 @@ namespace PW_ZALLERA
                         }
                     }
                 }
+                df.Close();
             }
         }
 

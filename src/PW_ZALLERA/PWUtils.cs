@@ -80,7 +80,7 @@ namespace PW_ZALLERA
             {
                 // The session is opened on the chosen datasource; the current user id is then read
                 // to confirm the login really took effect.
-                myPWSession = new PWSession(lDataSource);
+                myPWSession = new PWSession(lDataSource, lUser, lPassword);
                 int userID = PWWrapper.aaApi_GetCurrentUserId();
                 // A user id of zero is treated as not logged in, so the active datasource is
                 // logged out and the API uninitialized to leave no half-open state.
@@ -101,6 +101,7 @@ namespace PW_ZALLERA
             {
                 DgnHelper.ShowMessage(OutputMessagePriority.Error, "Login: " + ex.Message, "");
                 DgnHelper.ShowMessage(OutputMessagePriority.Error, "Login: " + ex.StackTrace, "");
+                PWWrapper.aaApi_Uninitialize();
             }
             return retVal;
         }
@@ -288,9 +289,9 @@ namespace PW_ZALLERA
 
         public static int GetIdFromDmsDirectoryPath(string dmsPath)
         {
-            // Takes the name of the parent folder of the path and strips its first three
-            // characters; the rest must parse as an integer, else -1.
-            DirectoryInfo directoryInfo = new DirectoryInfo(Path.GetDirectoryName(dmsPath));
+            // Takes the name of the folder of the path and strips its first three characters;
+            // the rest must parse as an integer, else -1.
+            DirectoryInfo directoryInfo = new DirectoryInfo(dmsPath);
             dmsPath = directoryInfo.Name;
             // Remove throws when the folder name is shorter than three characters.
             dmsPath = dmsPath.Remove(0, 3);

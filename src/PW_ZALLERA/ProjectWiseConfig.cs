@@ -140,7 +140,7 @@ namespace PW_ZALLERA
         /// </summary>
         public static Project CurrentProject
         {
-            get { return CurrentDocument.Project; }
+            get { return CurrentDocument?.Project; }
         }
 
         /// <summary>
@@ -501,70 +501,73 @@ namespace PW_ZALLERA
 
             // Generate a dictionary of text and surrounding shapes with matching graphics group number from the templateDocument
             Dictionary<int, SearchRegion> regionDict = new Dictionary<int, SearchRegion>(); // (groupNbr, coordinates)
-            // Every model in the template is scanned into one dictionary. Elements sharing a
-            // graphic group number across models are merged into the same region.
-            foreach (ModelReference aModel in currentDesignFile.Models)
+            try
             {
-                ElementScanCriteria sc1 = new ElementScanCriteriaClass();
-                sc1.ExcludeAllTypes();
-                sc1.IncludeType(MsdElementType.Shape);
-                sc1.IncludeType(MsdElementType.Text);
-                // With no level configured, all levels are scanned and the level name is prefixed
-                // to the region text. With a level, only that level is scanned and the plain text
-                // is used.
-                if (!string.IsNullOrEmpty(level))
+                // Every model in the template is scanned into one dictionary. Elements sharing a
+                // graphic group number across models are merged into the same region.
+                foreach (ModelReference aModel in currentDesignFile.Models)
                 {
-                    sc1.ExcludeAllLevels();
-                    // The level name must exist in every model, or the Levels indexer lookup
-                    // fails.
-                    sc1.IncludeLevel(aModel.Levels[level]);
-                }
-
-                var elems = aModel.Scan(sc1);
-                var textBlocks = elems.BuildArrayFromContents();
-                foreach (var elem in textBlocks)
-                {
-                    var graphicGroup = elem.GraphicGroup;
-
-                    // A region is keyed by graphic group, so a text and its surrounding shape are
-                    // paired only when they share the group number. A later element of the same
-                    // type in a group overwrites the earlier one.
-                    if (!regionDict.ContainsKey(graphicGroup))
+                    ElementScanCriteria sc1 = new ElementScanCriteriaClass();
+                    sc1.ExcludeAllTypes();
+                    sc1.IncludeType(MsdElementType.Shape);
+                    sc1.IncludeType(MsdElementType.Text);
+                    // With no level configured, all levels are scanned and the level name is prefixed
+                    // to the region text. With a level, only that level is scanned and the plain text
+                    // is used.
+                    if (!string.IsNullOrEmpty(level))
                     {
-                        regionDict.Add(graphicGroup, new SearchRegion(graphicGroup));
+                        sc1.ExcludeAllLevels();
+                        // The level name must exist in every model, or the Levels indexer lookup
+                        // fails.
+                        sc1.IncludeLevel(aModel.Levels[level]);
                     }
-                    if (elem.Type == MsdElementType.Text)
-                    {
-                        var text = elem.AsTextElement();
-                        regionDict[graphicGroup].Text = string.IsNullOrEmpty(level)
-                            ? string.Format("[{0}] {1}", text.Level.Name, text.Text)
-                            : text.Text;
-                        // The text origin is converted from the template model into active model
-                        // coordinates, so it can be placed in the open drawing.
-                        regionDict[graphicGroup].TextOrigin = DgnHelper.RefPointToActive(aModel, text.Origin);
-                        regionDict[graphicGroup].TextRotation = text.Rotation;
-                    }
-                    else
-                    {
-                        var shapeElm = elem.AsShapeElement();
-                        regionDict[graphicGroup].Shape = shapeElm;
-                        regionDict[graphicGroup].ModelFilename = aModel.DesignFile.Name;
 
-                        // Search regions are rectangles aligned with axis
+                    var elems = aModel.Scan(sc1);
+                    var textBlocks = elems.BuildArrayFromContents();
+                    foreach (var elem in textBlocks)
+                    {
+                        var graphicGroup = elem.GraphicGroup;
+
+                        // A region is keyed by graphic group, so a text and its surrounding shape are
+                        // paired only when they share the group number. A later element of the same
+                        // type in a group overwrites the earlier one.
+                        if (!regionDict.ContainsKey(graphicGroup))
                         {
-                            // The distance is reset before measuring, so a second shape in the
-                            // same group never keeps a larger value from the first.
-                            regionDict[graphicGroup].DiagonalDistance = 0;
-                            if(shapeElm.VerticesCount >= 2)
-                            {
-                                var firstVertex = shapeElm.get_Vertex(2);
-                                for (int i = 0; i < shapeElm.VerticesCount; i++)
-                                {
-                                    var nextVertex = shapeElm.get_Vertex(i + 1);
+                            regionDict.Add(graphicGroup, new SearchRegion(graphicGroup));
+                        }
+                        if (elem.Type == MsdElementType.Text)
+                        {
+                            var text = elem.AsTextElement();
+                            regionDict[graphicGroup].Text = string.IsNullOrEmpty(level)
+                                ? string.Format("[{0}] {1}", text.Level.Name, text.Text)
+                                : text.Text;
+                            // The text origin is converted from the template model into active model
+                            // coordinates, so it can be placed in the open drawing.
+                            regionDict[graphicGroup].TextOrigin = DgnHelper.RefPointToActive(aModel, text.Origin);
+                            regionDict[graphicGroup].TextRotation = text.Rotation;
+                        }
+                        else
+                        {
+                            var shapeElm = elem.AsShapeElement();
+                            regionDict[graphicGroup].Shape = shapeElm;
+                            regionDict[graphicGroup].ModelFilename = aModel.DesignFile.Name;
 
-                                    if(connectorApp.Point3dDistance(ref firstVertex, ref nextVertex) > regionDict[graphicGroup].DiagonalDistance)
+                            // Search regions are rectangles aligned with axis
+                            {
+                                // The distance is reset before measuring, so a second shape in the
+                                // same group never keeps a larger value from the first.
+                                regionDict[graphicGroup].DiagonalDistance = 0;
+                                if(shapeElm.VerticesCount >= 2)
+                                {
+                                    var firstVertex = shapeElm.get_Vertex(2);
+                                    for (int i = 0; i < shapeElm.VerticesCount; i++)
                                     {
-                                        regionDict[graphicGroup].DiagonalDistance = connectorApp.Point3dDistance(ref firstVertex, ref nextVertex);
+                                        var nextVertex = shapeElm.get_Vertex(i + 1);
+
+                                        if(connectorApp.Point3dDistance(ref firstVertex, ref nextVertex) > regionDict[graphicGroup].DiagonalDistance)
+                                        {
+                                            regionDict[graphicGroup].DiagonalDistance = connectorApp.Point3dDistance(ref firstVertex, ref nextVertex);
+                                        }
                                     }
                                 }
                             }
@@ -572,8 +575,11 @@ namespace PW_ZALLERA
                     }
                 }
             }
-            // Make sure we close the DesignFile. If not, this prevents the interrupted file from being opened again later
-            currentDesignFile.Close();
+            finally
+            {
+                // Make sure we close the DesignFile. If not, this prevents the interrupted file from being opened again later
+                currentDesignFile.Close();
+            }
 
             // The counter is shared across all groups, so unnamed regions get "001", "002" and so
             // on in dictionary order.

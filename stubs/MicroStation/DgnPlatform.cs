@@ -404,7 +404,7 @@ namespace Bentley.DgnPlatformNET
         }
     }
 
-    /// <summary>Reads and sets the values of its model.</summary>
+    /// <summary>Reads and sets the values of its model; the sheet definition is given as a copy and set back whole.</summary>
     public class ModelInfo
     {
         readonly ModelImpl model;
@@ -420,7 +420,12 @@ namespace Bentley.DgnPlatformNET
 
         public SheetDefinition GetSheetDefinition()
         {
-            return model.Sheet;
+            return model.Sheet.Copy();
+        }
+
+        public void SetSheetDefinition(SheetDefinition sheet)
+        {
+            model.Sheet = sheet.Copy();
         }
 
         public string Description { set { model.ModelDescription = value; } }
@@ -447,6 +452,11 @@ namespace Bentley.DgnPlatformNET
         public void SetUnits(UnitDefinition units)
         {
             this.units = units;
+        }
+
+        internal SheetDefinition Copy()
+        {
+            return (SheetDefinition)MemberwiseClone();
         }
 
         internal string Describe()

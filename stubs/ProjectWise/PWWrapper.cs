@@ -38,12 +38,13 @@ public static class PWWrapper
         dmscli_setUpToDateHandler(upToDateHandler);
     }
 
-    internal static void Open(string name)
+    internal static void Open(string name, string userName = null, string password = null)
     {
         string folder = Path.Combine(Environment.GetEnvironmentVariable("PW_DATASOURCES"), name);
         datasource = XElement.Load(Path.Combine(folder, "datasource.xml"));
         datasourceFolder = folder;
-        XElement user = datasource.Elements("user").FirstOrDefault(u => (string)u.Attribute("sso") == "true");
+        XElement user = datasource.Elements("user").FirstOrDefault(u => userName == null ? (string)u.Attribute("sso") == "true"
+            : Text(u, "name") == userName && Text(u, "password") == password);
         currentUserId = user == null ? 0 : Id(user);
         datasourceHandle++;
     }
