@@ -1,13 +1,8 @@
-// ProjectWise replacement: a session opens the datasource $PW_DATASOURCES/<name>/ and signs in
-// its single sign-on account, or the user whose name and password are given (none when they do not
-// match); a datasource that does not exist throws.
+// ProjectWise replacement: a session opens the datasource $PW_DATASOURCES/<name>/ and signs in the
+// user whose name and password are given (none when they do not match); a datasource that does not
+// exist throws.
 public class PWSession
 {
-    public PWSession(string dataSource)
-    {
-        PWWrapper.Open(dataSource);
-    }
-
     public PWSession(string dataSource, string user, string password)
     {
         PWWrapper.Open(dataSource, user, password);
