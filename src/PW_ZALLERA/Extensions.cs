@@ -9,7 +9,7 @@ using Bentley.MstnPlatformNET.InteropServices;
 using Bentley.DgnPlatformNET;
 using Bentley.GeometryNET;
 
-using Interop2 = Bentley.Interop.MicroStationDGN;
+using MSComBaseLib = Bentley.Interop.MicroStationDGN;
 using Bentley.Services.Core.PW;
 
 namespace PW_ZALLERA
@@ -88,10 +88,10 @@ namespace PW_ZALLERA
         public static void FilterOutExistingAttachments(this List<Document> documents)
         {
             List<Document> unWantedDocuments = new List<Document>();
-            Interop2.Application app = Utilities.ComApp;
-            Interop2.Attachments activeModelReferenceAttachments = app.ActiveModelReference.Attachments;
+            MSComBaseLib.Application app = Utilities.ComApp;
+            MSComBaseLib.Attachments activeModelReferenceAttachments = app.ActiveModelReference.Attachments;
 
-            foreach (Interop2.Attachment attachment in activeModelReferenceAttachments)
+            foreach (MSComBaseLib.Attachment attachment in activeModelReferenceAttachments)
             {
                 // Compared case-insensitively with AttachmentPath. Two attachments of the same
                 // file add the document twice, which the removal loop tolerates.
@@ -127,12 +127,12 @@ namespace PW_ZALLERA
         }
 
         public static void FilterOutDocumentsByRegion
-           (this List<Document> documents, Interop2.Range3d spatialRange, double resolution)
+           (this List<Document> documents, MSComBaseLib.Range3d spatialRange, double resolution)
         {
             bool hits;
             List<Document> unWantedDocuments = new List<Document>();
-            Interop2.Range3d itemRange = new Interop2.Range3d();
-            Interop2.Range3d intersectRange = new Interop2.Range3d();
+            MSComBaseLib.Range3d itemRange = new MSComBaseLib.Range3d();
+            MSComBaseLib.Range3d intersectRange = new MSComBaseLib.Range3d();
 
             int beforeFilterCount = documents.Count;
 
@@ -143,13 +143,13 @@ namespace PW_ZALLERA
                     continue;
                 }
 
-                Interop2.Application app = Utilities.ComApp;
-                Interop2.DesignFile file = app.OpenDesignFileForProgram(document.FileName, true);
+                MSComBaseLib.Application app = Utilities.ComApp;
+                MSComBaseLib.DesignFile file = app.OpenDesignFileForProgram(document.FileName, true);
 
                 hits = false;
 
-                foreach (Interop2.ModelReference modelReference in file.Models)
-                    if (modelReference.Type == Interop2.MsdModelType.msdModelTypeNormal)
+                foreach (MSComBaseLib.ModelReference modelReference in file.Models)
+                    if (modelReference.Type == MSComBaseLib.MsdModelType.msdModelTypeNormal)
                         if (modelReference.GraphicalElementCache.Count > 0)
                         {
                             itemRange = modelReference.Range(false);
@@ -191,32 +191,32 @@ namespace PW_ZALLERA
         public static LatLong ToLatLong
            (this DPoint2d cartesianPoint, string coordinateSystem)
         {
-            Interop2.Application app = Utilities.ComApp;
+            MSComBaseLib.Application app = Utilities.ComApp;
             double uorsPerMU = app.ActiveModelReference.UORsPerMasterUnit;
 
             // Scales master-unit coordinates by UORsPerMasterUnit into UORs before conversion. Z is
             // 0.
             DPoint3d scaled = new DPoint3d(cartesianPoint.X * uorsPerMU, cartesianPoint.Y * uorsPerMU);
-            Interop2.Point3d point; // to scaled uor
-            point = new Interop2.Point3d();
+            MSComBaseLib.Point3d point; // to scaled uor
+            point = new MSComBaseLib.Point3d();
             point.X = scaled.X;
             point.Y = scaled.Y;
             point.Z = scaled.Z;
 
-            Interop2.GeographicCoordinateSystem gcs = app.ActiveModelReference.GetGCS(true);
+            MSComBaseLib.GeographicCoordinateSystem gcs = app.ActiveModelReference.GetGCS(true);
             // The result is expressed in the active model's coordinate system.
-            Interop2.GeoPoint3D geoPoint = gcs.LatLongFromCartesian(ref point);
+            MSComBaseLib.GeoPoint3D geoPoint = gcs.LatLongFromCartesian(ref point);
 
             return new LatLong(geoPoint.Latitude, geoPoint.Longitude);
         }
 
-        public static List<Interop2.Attachment> AttachAsReferences
+        public static List<MSComBaseLib.Attachment> AttachAsReferences
            (this IEnumerable<Document> documents)
         {
             string fileName = "";
             string desc = string.Empty; // aktiv modell
 
-            List<Interop2.Attachment> attachments = new List<Interop2.Attachment>();
+            List<MSComBaseLib.Attachment> attachments = new List<MSComBaseLib.Attachment>();
             DgnHelper.ShowMessage(OutputMessagePriority.Info, "Attaching references...", "");
 
             // One try surrounds the whole loop: the first failure ends processing of the remaining
@@ -224,8 +224,8 @@ namespace PW_ZALLERA
             // last document reached.
             try
             {
-                Interop2.Application app = Utilities.ComApp;
-                Interop2.Attachments activeModelReferenceAttachments = app.ActiveModelReference.Attachments;
+                MSComBaseLib.Application app = Utilities.ComApp;
+                MSComBaseLib.Attachments activeModelReferenceAttachments = app.ActiveModelReference.Attachments;
 
                 foreach (Document document in documents)
                 {
@@ -237,13 +237,13 @@ namespace PW_ZALLERA
                     fileName = document.AttachmentPath;
                     string filePath = document.FileName;
 
-                    Interop2.DesignFile file = app.OpenDesignFileForProgram(filePath, true);
+                    MSComBaseLib.DesignFile file = app.OpenDesignFileForProgram(filePath, true);
 
-                    foreach (Interop2.ModelReference modelReference in file.Models)
+                    foreach (MSComBaseLib.ModelReference modelReference in file.Models)
                     {
                         // Only normal models are attached. Other model types in the file are
                         // skipped.
-                        if (modelReference.Type == Interop2.MsdModelType.msdModelTypeNormal)
+                        if (modelReference.Type == MSComBaseLib.MsdModelType.msdModelTypeNormal)
                         {
                             string modelName = modelReference.Name;
 
@@ -251,8 +251,8 @@ namespace PW_ZALLERA
                             // "12-road.dgn-Default", so each model of one file gets a distinct
                             // attachment.
                             string uniqueNestDescription = document.ProjectId.ToString() + "-" + document.Name + "-" + modelName;
-                            Interop2.Attachment attachment = activeModelReferenceAttachments.AddCoincident1
-                                (filePath ,modelName, uniqueNestDescription, desc, Interop2.MsdAddAttachmentFlags.msdAddAttachmentElementsVisible | Interop2.MsdAddAttachmentFlags.msdAddAttachmentFlagTrueScale | Interop2.MsdAddAttachmentFlags.msdAddAttachmentFlagCoincidentWorld);
+                            MSComBaseLib.Attachment attachment = activeModelReferenceAttachments.AddCoincident1
+                                (filePath ,modelName, uniqueNestDescription, desc, MSComBaseLib.MsdAddAttachmentFlags.msdAddAttachmentElementsVisible | MSComBaseLib.MsdAddAttachmentFlags.msdAddAttachmentFlagTrueScale | MSComBaseLib.MsdAddAttachmentFlags.msdAddAttachmentFlagCoincidentWorld);
                             attachments.Add(attachment);
                         }
                     }
@@ -275,21 +275,21 @@ namespace PW_ZALLERA
         /// Attaches only those normal models whose flattened, active-coordinate range intersects
         /// spatialRange, using the same test as FilterOutDocumentsByRegion.
         /// </summary>
-        public static List<Interop2.Attachment> AttachReferencesDirect
-           (this IEnumerable<Document> documents, Interop2.Range3d spatialRange, double resolution)
+        public static List<MSComBaseLib.Attachment> AttachReferencesDirect
+           (this IEnumerable<Document> documents, MSComBaseLib.Range3d spatialRange, double resolution)
         {
             string fileName = "";
-            List<Interop2.Attachment> attachments = new List<Interop2.Attachment>();
+            List<MSComBaseLib.Attachment> attachments = new List<MSComBaseLib.Attachment>();
 
-            Interop2.Range3d itemRange = new Interop2.Range3d();
-            Interop2.Range3d intersectRange = new Interop2.Range3d();
+            MSComBaseLib.Range3d itemRange = new MSComBaseLib.Range3d();
+            MSComBaseLib.Range3d intersectRange = new MSComBaseLib.Range3d();
 
             string desc = string.Empty; // aktiv modell
 
             try
             {
-                Interop2.Application app = Utilities.ComApp;
-                Interop2.Attachments activeModelReferenceAttachments = app.ActiveModelReference.Attachments;
+                MSComBaseLib.Application app = Utilities.ComApp;
+                MSComBaseLib.Attachments activeModelReferenceAttachments = app.ActiveModelReference.Attachments;
 
                 foreach (Document document in documents)
                 {
@@ -302,11 +302,11 @@ namespace PW_ZALLERA
 
                     string filePath = document.FileName;
 
-                    Interop2.DesignFile file = app.OpenDesignFileForProgram(document.FileName, true);
+                    MSComBaseLib.DesignFile file = app.OpenDesignFileForProgram(document.FileName, true);
 
-                    foreach (Interop2.ModelReference modelReference in file.Models)
+                    foreach (MSComBaseLib.ModelReference modelReference in file.Models)
                     {
-                        if (modelReference.Type == Interop2.MsdModelType.msdModelTypeNormal)
+                        if (modelReference.Type == MSComBaseLib.MsdModelType.msdModelTypeNormal)
                         {
                             if (modelReference.GraphicalElementCache.Count > 0)
                             {
@@ -321,8 +321,8 @@ namespace PW_ZALLERA
                                     string modelName = modelReference.Name;
                                     string uniqueNestDescription = document.ProjectId.ToString() + "-" + document.Name + "-" + modelName;
 
-                                    Interop2.Attachment attachment = activeModelReferenceAttachments.AddCoincident1
-                                        (filePath, modelName, uniqueNestDescription, desc, Interop2.MsdAddAttachmentFlags.msdAddAttachmentElementsVisible | Interop2.MsdAddAttachmentFlags.msdAddAttachmentFlagTrueScale | Interop2.MsdAddAttachmentFlags.msdAddAttachmentFlagCoincidentWorld);
+                                    MSComBaseLib.Attachment attachment = activeModelReferenceAttachments.AddCoincident1
+                                        (filePath, modelName, uniqueNestDescription, desc, MSComBaseLib.MsdAddAttachmentFlags.msdAddAttachmentElementsVisible | MSComBaseLib.MsdAddAttachmentFlags.msdAddAttachmentFlagTrueScale | MSComBaseLib.MsdAddAttachmentFlags.msdAddAttachmentFlagCoincidentWorld);
 
                                     attachments.Add(attachment);
                                 }
@@ -341,19 +341,19 @@ namespace PW_ZALLERA
             return attachments;
         }
 
-        public static List<Interop2.Attachment> AttachFrameAsReferences
-           (this IEnumerable<Document> documents, Interop2.Point3d masterOrigin, Interop2.Point3d referenceOrigin, Interop2.Matrix3d referenceRotation, List<Interop2.Point2d> clipRange, double scale)
+        public static List<MSComBaseLib.Attachment> AttachFrameAsReferences
+           (this IEnumerable<Document> documents, MSComBaseLib.Point3d masterOrigin, MSComBaseLib.Point3d referenceOrigin, MSComBaseLib.Matrix3d referenceRotation, List<MSComBaseLib.Point2d> clipRange, double scale)
         {
-            List<Interop2.Attachment> attachments = new List<Interop2.Attachment>();
+            List<MSComBaseLib.Attachment> attachments = new List<MSComBaseLib.Attachment>();
 
             try
             {
                 string desc = string.Empty;
                 string name = string.Empty;
-                Interop2.Point3d rotationOrigin = new Interop2.Point3d() { X = 0, Y = 0, Z = 0 };
+                MSComBaseLib.Point3d rotationOrigin = new MSComBaseLib.Point3d() { X = 0, Y = 0, Z = 0 };
 
-                Interop2.Application app = Utilities.ComApp;
-                Interop2.Attachments activeModelReferenceAttachments = app.ActiveModelReference.Attachments;
+                MSComBaseLib.Application app = Utilities.ComApp;
+                MSComBaseLib.Attachments activeModelReferenceAttachments = app.ActiveModelReference.Attachments;
 
                 foreach (Document document in documents)
                 {
@@ -369,8 +369,8 @@ namespace PW_ZALLERA
 
                     // referenceOrigin is given in master units. It is converted to UORs here, and
                     // Z is forced to 0.
-                    Interop2.Point3d relativeOrigin =
-                        new Interop2.Point3d
+                    MSComBaseLib.Point3d relativeOrigin =
+                        new MSComBaseLib.Point3d
                         {
                             X = DgnHelper.MU2UOR_X(referenceOrigin.X),
                             Y = DgnHelper.MU2UOR_Y(referenceOrigin.Y),
@@ -379,7 +379,7 @@ namespace PW_ZALLERA
 
                     // Each document is attached once, with an empty model name, and placed by
                     // mapping relativeOrigin onto masterOrigin.
-                    Interop2.Attachment attachment = activeModelReferenceAttachments.Add
+                    MSComBaseLib.Attachment attachment = activeModelReferenceAttachments.Add
                         (filePath, name, uniqueNestDescription, desc, ref masterOrigin, ref relativeOrigin, true, true);
                     attachment.ScaleFactor = scale;
 
@@ -391,13 +391,13 @@ namespace PW_ZALLERA
                     attachment.Rotate(ref masterOrigin, 0, 0, measuredRotation, 1);
                     attachment.Rewrite();
 
-                    List<Interop2.Point2d> relatedClipRange = new List<Interop2.Point2d>();
-                    foreach (Interop2.Point2d point in clipRange)
+                    List<MSComBaseLib.Point2d> relatedClipRange = new List<MSComBaseLib.Point2d>();
+                    foreach (MSComBaseLib.Point2d point in clipRange)
                     {
                         // Clip points are shifted by relativeOrigin, which is in UORs, and then
                         // scaled, so clipRange must be in the same units. Example: point (1500,
                         // 2000), origin (1000, 1000) and scale 2 give (1000, 2000).
-                        Interop2.Point2d relativePoint = new Interop2.Point2d() { X = point.X - relativeOrigin.X, Y = point.Y - relativeOrigin.Y };
+                        MSComBaseLib.Point2d relativePoint = new MSComBaseLib.Point2d() { X = point.X - relativeOrigin.X, Y = point.Y - relativeOrigin.Y };
 
                         relativePoint.X *= scale;
                         relativePoint.Y *= scale;
@@ -422,7 +422,7 @@ namespace PW_ZALLERA
         }
 
         // Clip points has to be in Active model coordinates
-        public static void Clip(this Interop2.Attachment attachment, List<Interop2.Point2d> clipPoints)
+        public static void Clip(this MSComBaseLib.Attachment attachment, List<MSComBaseLib.Point2d> clipPoints)
         {
             // Does nothing for a null attachment or a null or empty point list. Rewrite runs only
             // when the native call returns status 0.
@@ -436,9 +436,9 @@ namespace PW_ZALLERA
                     .Select(clipPoint => new DPoint2d() { X = clipPoint.X, Y = clipPoint.Y }).ToList();
 
                 // If first point isn't the same as the last point, add the first point to the end of the list. (MicroStation demands that the polygon is closed)
-                Interop2.Application app = Utilities.ComApp;
-                Interop2.Point2d firstPoint = clipPoints[0];
-                Interop2.Point2d lastPoint = clipPoints[clipPoints.Count - 1];
+                MSComBaseLib.Application app = Utilities.ComApp;
+                MSComBaseLib.Point2d firstPoint = clipPoints[0];
+                MSComBaseLib.Point2d lastPoint = clipPoints[clipPoints.Count - 1];
                 // A polygon counts as closed when its ends lie within 0.000001 of each other.
                 // Otherwise the first point is appended, so four corners are passed as five
                 // vertices.
@@ -467,9 +467,9 @@ namespace PW_ZALLERA
         /// </summary>
         public static bool VerifyResolution(this List<Document> documents, bool verbose)
         {
-            Interop2.Application app = Utilities.ComApp;
+            MSComBaseLib.Application app = Utilities.ComApp;
             ModelInfo modelInfo = DgnHelper.GetActiveModel().GetModelInfo();
-            Interop2.Point3d activeGlobalOrigin = app.ActiveModelReference.GlobalOrigin;
+            MSComBaseLib.Point3d activeGlobalOrigin = app.ActiveModelReference.GlobalOrigin;
             double activeUorsPerMaster = app.ActiveModelReference.UORsPerMasterUnit;
 
             // The summary is always written. It pops up as a balloon only in verbose mode.
@@ -494,11 +494,11 @@ namespace PW_ZALLERA
                     }
 
                     string fileName = document.FileName;
-                    Interop2.DesignFile file = app.OpenDesignFileForProgram(document.FileName, true);
+                    MSComBaseLib.DesignFile file = app.OpenDesignFileForProgram(document.FileName, true);
 
-                    foreach (Interop2.ModelReference modelReference in file.Models)
+                    foreach (MSComBaseLib.ModelReference modelReference in file.Models)
                     {
-                        if ((modelReference.Type == Interop2.MsdModelType.msdModelTypeNormal) || (modelReference.Type == Interop2.MsdModelType.msdModelTypeSubstitute))
+                        if ((modelReference.Type == MSComBaseLib.MsdModelType.msdModelTypeNormal) || (modelReference.Type == MSComBaseLib.MsdModelType.msdModelTypeSubstitute))
                         {
                             if (!activeGlobalOrigin.Equals(modelReference.GlobalOrigin))
                             {

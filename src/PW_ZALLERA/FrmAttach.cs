@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Bentley.DgnPlatformNET;
 using Bentley.Services.Core.PW;
 using System.IO;
-using Interop2 = Bentley.Interop.MicroStationDGN;
 
 
 namespace PW_ZALLERA
