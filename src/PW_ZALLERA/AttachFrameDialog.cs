@@ -78,7 +78,7 @@ namespace PW_ZALLERA
         private void AttachFrameDialogLoad(object sender, EventArgs e)
         {
             Cache.Clear();
-            this.Text = "Attach Frame";
+            this.Text = Globals.DIALOG_TITLE_ATTACH_FRAME;
 
             if (ProjectWiseConfig.SearchProject != null)
             {

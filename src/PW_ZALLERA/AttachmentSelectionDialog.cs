@@ -60,7 +60,7 @@ namespace PW_ZALLERA
             // wait until the dialog is visible for regions to load correctly
             Cache.Clear();
 
-            Text = "Attach Reference";
+            Text = Globals.DIALOG_TITLE_ATTACH_PREFIX;
 
             // Without a search project the list stays empty and the OK button keeps its designer
             // state.

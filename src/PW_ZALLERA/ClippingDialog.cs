@@ -406,7 +406,7 @@ namespace PW_ZALLERA
             this.Hide();
             var cmd = new SelectShape
             {
-                Originator = "Clip Attachments Models",
+                Originator = Globals.DIALOG_TITLE_CLIP_MODELS,
             };
             // Originator tells the shape command which dialog flow started it, model or drawing.
             app.CommandState.StartPrimitive(cmd, false);
@@ -425,7 +425,7 @@ namespace PW_ZALLERA
             this.Hide();
             var cmd = new SelectShape
             {
-                Originator = "Clip Attachments Drawings",
+                Originator = Globals.DIALOG_TITLE_CLIP_DRAWINGS,
             };
             app.CommandState.StartPrimitive(cmd, false);
         }

@@ -47,7 +47,7 @@ namespace PW_ZALLERA
                 // selection.
                 Element element = Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp.CommandState.GetLocatedElement(false);
                 element.IsHighlighted = false;
-                if (originatorForm == "Attach Reference Models")
+                if (originatorForm == Globals.DIALOG_TITLE_ATTACH_MODELS)
                 {
                     AttachmentSelectionDialog AttachmentSelectionDialog = new AttachmentSelectionDialog();
                     if (shapeModelFileName != AttachmentSelectionDialog.modRegionModelFilename)
@@ -57,7 +57,7 @@ namespace PW_ZALLERA
                     AttachmentSelectionDialog.setAttachmentSelectionDialogModGG = graphicGroupNo;
                 }
 
-                if (originatorForm == "Attach Reference Drawings")
+                if (originatorForm == Globals.DIALOG_TITLE_ATTACH_DRAWINGS)
                 {
                     AttachmentSelectionDialog AttachmentSelectionDialog = new AttachmentSelectionDialog();
                     if (shapeModelFileName != AttachmentSelectionDialog.drwRegionModelFilename)
@@ -67,7 +67,7 @@ namespace PW_ZALLERA
                     AttachmentSelectionDialog.setAttachmentSelectionDialogDrwGG = graphicGroupNo;
                 }
 
-                if (originatorForm == "Clip Attachments Models")
+                if (originatorForm == Globals.DIALOG_TITLE_CLIP_MODELS)
                 {
                     ClippingDialog clippingDialog = new ClippingDialog();
                     if (shapeModelFileName != clippingDialog.modRegionModelFilename)
@@ -77,7 +77,7 @@ namespace PW_ZALLERA
                     clippingDialog.setClippDlgModGG = graphicGroupNo;
                 }
 
-                if (originatorForm == "Clip Attachments Drawings")
+                if (originatorForm == Globals.DIALOG_TITLE_CLIP_DRAWINGS)
                 {
                     ClippingDialog clippingDialog = new ClippingDialog();
                     if (shapeModelFileName != clippingDialog.drwRegionModelFilename)
@@ -87,7 +87,7 @@ namespace PW_ZALLERA
                     clippingDialog.setClippDlgDrwGG = graphicGroupNo;
                 }
 
-                if (originatorForm == "Attach Frame")
+                if (originatorForm == Globals.DIALOG_TITLE_ATTACH_FRAME)
                 {
                     AttachFrameDialog attachFrameDialog = new AttachFrameDialog();
                     if (shapeModelFileName != attachFrameDialog.RegionModelFilename)
