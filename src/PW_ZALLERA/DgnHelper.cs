@@ -36,11 +36,9 @@ namespace PW_ZALLERA
       /// </summary>
       public static double MU2UOR_X(double mux)
       {
-          double knFactorLat, knFactorLon;
-          knFactorLon =Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
-          knFactorLat = DgnHelper.GetActiveModel().GetModelInfo().GlobalOrigin.X;
-          double outputcoordinate = (mux * knFactorLon) + knFactorLat;
-          return outputcoordinate;
+          double uorPerMaster = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
+          double globalOrigin = DgnHelper.GetActiveModel().GetModelInfo().GlobalOrigin.X;
+          return (mux * uorPerMaster) + globalOrigin;
       }
       /// <summary>
       /// Same as MU2UOR_X but uses GlobalOrigin.Y. The active model is read on every call, so
@@ -48,11 +46,9 @@ namespace PW_ZALLERA
       /// </summary>
       public static double MU2UOR_Y(double muy)
       {
-          double knFactorLat, knFactorLon;
-          knFactorLon = DgnHelper.GetActiveModel().GetModelInfo().UorPerMaster;
-          knFactorLat = DgnHelper.GetActiveModel().GetModelInfo().GlobalOrigin.Y;
-          double outputcoordinate = (muy * knFactorLon) + knFactorLat;
-          return outputcoordinate;
+          double uorPerMaster = DgnHelper.GetActiveModel().GetModelInfo().UorPerMaster;
+          double globalOrigin = DgnHelper.GetActiveModel().GetModelInfo().GlobalOrigin.Y;
+          return (muy * uorPerMaster) + globalOrigin;
       }
       /// <summary>
       /// Scales a length or distance only, with no global origin offset. Use it for sizes and
@@ -60,10 +56,8 @@ namespace PW_ZALLERA
       /// </summary>
       public static double MU2UOR(double mu)
       {
-            double knFactorLon;
-            knFactorLon = DgnHelper.GetActiveModel().GetModelInfo().UorPerMaster;
-            double outputcoordinate = mu * knFactorLon;
-          return outputcoordinate;
+          double uorPerMaster = DgnHelper.GetActiveModel().GetModelInfo().UorPerMaster;
+          return mu * uorPerMaster;
       }
        /// <summary>
        /// X and Y are shifted by the global origin. Z goes through the distance overload, so it is
@@ -106,7 +100,6 @@ namespace PW_ZALLERA
       /// </summary>
       public static Point3d RefPointToActive(ModelReference refModel, Point3d refPoint)
       {
-          DgnModel activeModel = DgnHelper.GetActiveModel();
           Point3d inputPoint = refPoint;
           double uorRefModel = refModel.UORsPerMasterUnit;
           double uorActiveModel = Utilities.ComApp.ActiveModelReference.UORsPerMasterUnit;
@@ -145,29 +138,23 @@ namespace PW_ZALLERA
       /// </summary>
       public static double UOR2MU_X(double uorx)
       {
-          double knFactorLat, knFactorLon;
-          knFactorLon = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
-          knFactorLat = Session.Instance.GetActiveDgnModel().GetModelInfo().GlobalOrigin.X;
-          double outputcoordinate = (uorx - knFactorLat) / knFactorLon;
-          return outputcoordinate;
+          double uorPerMaster = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
+          double globalOrigin = Session.Instance.GetActiveDgnModel().GetModelInfo().GlobalOrigin.X;
+          return (uorx - globalOrigin) / uorPerMaster;
       }
       public static double UOR2MU_Y(double uory)
       {
-          double knFactorLat, knFactorLon;
-          knFactorLon = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
-          knFactorLat = Session.Instance.GetActiveDgnModel().GetModelInfo().GlobalOrigin.Y;
-          double outputcoordinate = (uory - knFactorLat) / knFactorLon;
-          return outputcoordinate;
+          double uorPerMaster = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
+          double globalOrigin = Session.Instance.GetActiveDgnModel().GetModelInfo().GlobalOrigin.Y;
+          return (uory - globalOrigin) / uorPerMaster;
       }
       /// <summary>
       /// Distance only; no origin is subtracted.
       /// </summary>
       public static double UOR2MU(double uor)
       {
-          double knFactorLon;
-          knFactorLon = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
-          double outputcoordinate = uor / knFactorLon;
-          return outputcoordinate;
+          double uorPerMaster = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
+          return uor / uorPerMaster;
       }
        /// <summary>
        /// Z is only divided by the factor, mirroring MU2UOR(DPoint3d). FromUor subtracts the origin
@@ -340,12 +327,8 @@ namespace PW_ZALLERA
       {
           DgnModel newModel = null;
           DgnModelStatus dmStatus;
-          double A1paperSizeX = DgnHelper.MU2UOR(0.841); // A1 Size - Meters units
-          double A1paperSizeY = DgnHelper.MU2UOR(0.297); // Meters units
-          // These assignments replace the values set just above, so only paperSize determines the
-          // sheet size.
-          A1paperSizeX = DgnHelper.MU2UOR(paperSize.XSize);
-          A1paperSizeY = DgnHelper.MU2UOR(paperSize.YSize);
+          double paperSizeX = DgnHelper.MU2UOR(paperSize.XSize);
+          double paperSizeY = DgnHelper.MU2UOR(paperSize.YSize);
           try
           {
               newModel = ModelExists(modelName);
@@ -360,10 +343,10 @@ namespace PW_ZALLERA
                       SheetDefinition sd = info.GetSheetDefinition();
                       sd.FormName = formatName;
                       sd.PlotScaleFactor = 1.0;
-                      sd.SetSize(A1paperSizeX, A1paperSizeY);
+                      sd.SetSize(paperSizeX, paperSizeY);
                       sd.SetUnits(UnitDefinition.GetByName("Meter", true));
                       info.Description = "DRANOTRO Sheet";
-                      info.AnnotationScaleFactor = (scale);
+                      info.AnnotationScaleFactor = scale;
                       info.SetSheetDefinition(sd);
 
                       // The edits on info take effect only once they are written back here. This
@@ -494,7 +477,7 @@ namespace PW_ZALLERA
               if (existingTile != null)
               {
                   // old logical name;remove it & reload
-                  StatusInt status = baseModel.DeleteDgnAttachment(existingTile);
+                  baseModel.DeleteDgnAttachment(existingTile);
                   // The attachments are reloaded after the delete so the model's attachment list
                   // reflects the removal before the new attachment is created.
                   baseModel.ReadAndLoadDgnAttachments(ldOptions);
