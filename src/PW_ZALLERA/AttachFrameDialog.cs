@@ -387,11 +387,11 @@ namespace PW_ZALLERA
                 Location = dlgLocation;
                 bool found = false;
                 _drawingRegionComboBox.Enabled = true;
-                foreach (Object regionNtry in _drawingRegionComboBox.Items)
+                foreach (Object regionEntry in _drawingRegionComboBox.Items)
                 {
-                    if (value == ((SearchRegion)regionNtry).Group)
+                    if (value == ((SearchRegion)regionEntry).Group)
                     {
-                        _drawingRegionComboBox.SelectedItem = regionNtry;
+                        _drawingRegionComboBox.SelectedItem = regionEntry;
                         found = true;
                         break;
                     }
@@ -602,12 +602,9 @@ namespace PW_ZALLERA
             // scale text is updated regardless.
             if (_frameSizeComboBox.Enabled && _frameSizeComboBox.Visible)
             {
-                string setFormatString = "";
-                setFormatString = format;
-
                 Object origSelectedFormat = _frameSizeComboBox.SelectedItem;
                 var found = false;
-                if (setFormatString.Length > 0)
+                if (format.Length > 0)
                 {
                     foreach (var frmt in _frameSizeComboBox.Items)
                     {
@@ -615,7 +612,7 @@ namespace PW_ZALLERA
                         // If several match, the last one is selected. When nothing matches, the
                         // previous selection is kept and only a warning is shown.
                         var splFormat = GetBetween(((FrameRegion)frmt).Text,"]",null).Trim();
-                        if (setFormatString.Equals(splFormat))
+                        if (format.Equals(splFormat))
                         {
                             origSelectedFormat = frmt;
                             found = true;

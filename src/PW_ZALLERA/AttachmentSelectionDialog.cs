@@ -709,10 +709,8 @@ namespace PW_ZALLERA
         {
             get
             {
-                // Flag form if being shown for first time
-                bool nativeShow = false;
-                if (!Visible) nativeShow = true;
-                if(nativeShow) this.Show();
+                // Show the form if it was hidden for the shape pick
+                if (!Visible) this.Show();
                 this.Location = dlgLocation;
 
                 return ((SearchRegion)this._modelRegionComboBox.SelectedItem).ModelFilename;
@@ -726,10 +724,8 @@ namespace PW_ZALLERA
         {
             set
             {
-                // Flag form if being shown for first time
-                bool nativeShow = false;
-                if (!Visible) nativeShow = true;
-                if (nativeShow) this.Show();
+                // Show the form if it was hidden for the shape pick
+                if (!Visible) this.Show();
                 this.Location = dlgLocation;
 
                 // Selection based on Group number
@@ -775,10 +771,8 @@ namespace PW_ZALLERA
         {
             get
             {
-                // Flag form if being shown for first time
-                bool nativeShow = false;
-                if (!Visible) nativeShow = true;
-                if (nativeShow) this.Show();
+                // Show the form if it was hidden for the shape pick
+                if (!Visible) this.Show();
                 this.Location = dlgLocation;
                 
                 return ((SearchRegion)this._drawingRegionComboBox.SelectedItem).ModelFilename;
@@ -793,10 +787,8 @@ namespace PW_ZALLERA
         {
             set
             {
-                // Flag form if being shown for first time
-                bool nativeShow = false;
-                if (!Visible) nativeShow = true;
-                if (nativeShow) this.Show();
+                // Show the form if it was hidden for the shape pick
+                if (!Visible) this.Show();
                 this.Location = dlgLocation;
 
                 // Selection based on Group number

@@ -219,10 +219,10 @@ namespace PW_ZALLERA
                 {
                     // The fence is converted to a shape so that it yields UOR points the same way
                     // predefined regions do.
-                    SearchRegion regio_ = new SearchRegion(0);
-                    ShapeElement eshape = (ShapeElement)app.ActiveDesignFile.Fence.CreateElement();
-                    regio_.Shape = eshape;
-                    clippingPoints = regio_.UorPoints;
+                    SearchRegion fenceRegion = new SearchRegion(0);
+                    ShapeElement fenceShape = (ShapeElement)app.ActiveDesignFile.Fence.CreateElement();
+                    fenceRegion.Shape = fenceShape;
+                    clippingPoints = fenceRegion.UorPoints;
                 }
                 else
                 {

@@ -126,15 +126,15 @@ namespace PW_ZALLERA
             var selItem = _currentModelsListBox.Text;
             // The first tab-separated part selects the name. Each later part overwrites the
             // description box, so the last one stays.
-            string[] _split = selItem.Split(new[] { '\t' });
-            bool val = true;
-            foreach (var item in _split)
+            string[] parts = selItem.Split(new[] { '\t' });
+            bool first = true;
+            foreach (var item in parts)
             {
-                if (val)
+                if (first)
                 {
                     ProjectWiseConfig.SelectStringInComboBox(_predefinedNamesComboBox, item);
 
-                    val = false;
+                    first = false;
                 }
                 else
                 {

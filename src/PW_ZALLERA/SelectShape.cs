@@ -49,22 +49,22 @@ namespace PW_ZALLERA
                 element.IsHighlighted = false;
                 if (originatorForm == Globals.DIALOG_TITLE_ATTACH_MODELS)
                 {
-                    AttachmentSelectionDialog AttachmentSelectionDialog = new AttachmentSelectionDialog();
-                    if (shapeModelFileName != AttachmentSelectionDialog.modRegionModelFilename)
+                    AttachmentSelectionDialog attachmentSelectionDialog = new AttachmentSelectionDialog();
+                    if (shapeModelFileName != attachmentSelectionDialog.modRegionModelFilename)
                     {
                         graphicGroupNo = -1;
                     }
-                    AttachmentSelectionDialog.setAttachmentSelectionDialogModGG = graphicGroupNo;
+                    attachmentSelectionDialog.setAttachmentSelectionDialogModGG = graphicGroupNo;
                 }
 
                 if (originatorForm == Globals.DIALOG_TITLE_ATTACH_DRAWINGS)
                 {
-                    AttachmentSelectionDialog AttachmentSelectionDialog = new AttachmentSelectionDialog();
-                    if (shapeModelFileName != AttachmentSelectionDialog.drwRegionModelFilename)
+                    AttachmentSelectionDialog attachmentSelectionDialog = new AttachmentSelectionDialog();
+                    if (shapeModelFileName != attachmentSelectionDialog.drwRegionModelFilename)
                     {
                         graphicGroupNo = -1;
                     }
-                    AttachmentSelectionDialog.setAttachmentSelectionDialogDrwGG = graphicGroupNo;
+                    attachmentSelectionDialog.setAttachmentSelectionDialogDrwGG = graphicGroupNo;
                 }
 
                 if (originatorForm == Globals.DIALOG_TITLE_CLIP_MODELS)
