@@ -116,8 +116,7 @@ namespace PW_ZALLERA
 
                     if (dmsDirNumber.Length > 0)
                     {
-                        string fileNameWoExt = "";
-                        fileNameWoExt = Path.GetFileNameWithoutExtension(filename);
+                        string fileNameWoExt = Path.GetFileNameWithoutExtension(filename);
                         int projectId;
                         // A non-numeric remainder such as "docs" falls through and returns null
                         // rather than throwing.
@@ -507,24 +506,24 @@ namespace PW_ZALLERA
                 // graphic group number across models are merged into the same region.
                 foreach (ModelReference aModel in currentDesignFile.Models)
                 {
-                    ElementScanCriteria sc1 = new ElementScanCriteriaClass();
-                    sc1.ExcludeAllTypes();
-                    sc1.IncludeType(MsdElementType.Shape);
-                    sc1.IncludeType(MsdElementType.Text);
+                    ElementScanCriteria sc = new ElementScanCriteriaClass();
+                    sc.ExcludeAllTypes();
+                    sc.IncludeType(MsdElementType.Shape);
+                    sc.IncludeType(MsdElementType.Text);
                     // With no level configured, all levels are scanned and the level name is prefixed
                     // to the region text. With a level, only that level is scanned and the plain text
                     // is used.
                     if (!string.IsNullOrEmpty(level))
                     {
-                        sc1.ExcludeAllLevels();
+                        sc.ExcludeAllLevels();
                         // The level name must exist in every model, or the Levels indexer lookup
                         // fails.
-                        sc1.IncludeLevel(aModel.Levels[level]);
+                        sc.IncludeLevel(aModel.Levels[level]);
                     }
 
-                    var elems = aModel.Scan(sc1);
-                    var textBlocks = elems.BuildArrayFromContents();
-                    foreach (var elem in textBlocks)
+                    var elems = aModel.Scan(sc);
+                    var elements = elems.BuildArrayFromContents();
+                    foreach (var elem in elements)
                     {
                         var graphicGroup = elem.GraphicGroup;
 
@@ -610,14 +609,14 @@ namespace PW_ZALLERA
             Dictionary<int, SearchRegion> localRegions = new Dictionary<int, SearchRegion>();
             var connectorApp = Utilities.ComApp;
 
-            ElementScanCriteria sc1 = new ElementScanCriteriaClass();
-            sc1.ExcludeAllTypes();
-            sc1.IncludeType(MsdElementType.Shape);
-            sc1.IncludeType(MsdElementType.Text);
+            ElementScanCriteria sc = new ElementScanCriteriaClass();
+            sc.ExcludeAllTypes();
+            sc.IncludeType(MsdElementType.Shape);
+            sc.IncludeType(MsdElementType.Text);
 
-            ElementEnumerator elems = connectorApp.ActiveModelReference.Scan(sc1);
-            var textBlocks = elems.BuildArrayFromContents();
-            foreach (Element elem in textBlocks)
+            ElementEnumerator elems = connectorApp.ActiveModelReference.Scan(sc);
+            var elements = elems.BuildArrayFromContents();
+            foreach (Element elem in elements)
             {
                 int graphicGroup = elem.GraphicGroup;
 
@@ -698,15 +697,15 @@ namespace PW_ZALLERA
             var regionDict = new Dictionary<int, FrameRegion>(); // (groupNbr, FrameSize)
             foreach (ModelReference aModel in currentDesignFile.Models)
             {
-                ElementScanCriteria sc1 = new ElementScanCriteriaClass();
-                sc1.ExcludeAllTypes();
-                sc1.IncludeType(MsdElementType.Shape);
-                sc1.IncludeType(MsdElementType.Text);
-                sc1.IncludeType(MsdElementType.Cell);
+                ElementScanCriteria sc = new ElementScanCriteriaClass();
+                sc.ExcludeAllTypes();
+                sc.IncludeType(MsdElementType.Shape);
+                sc.IncludeType(MsdElementType.Text);
+                sc.IncludeType(MsdElementType.Cell);
 
-                ElementEnumerator elems = aModel.Scan(sc1);
-                var textBlocks = elems.BuildArrayFromContents();
-                foreach (Element elem in textBlocks)
+                ElementEnumerator elems = aModel.Scan(sc);
+                var elements = elems.BuildArrayFromContents();
+                foreach (Element elem in elements)
                 {
                     // Only cells named "TitleBlockOrigin" and text or shapes on the level
                     // "Placering- och klippinfo" take part. Everything else is skipped before a
