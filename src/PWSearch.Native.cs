@@ -15,7 +15,7 @@ public partial class PWSearch
             return Environment.Is64BitProcess;
          }
 
-      private static void MarshalUnmananagedIntArrayToManagedIntArray(IntPtr unmanagedArray, int length, out int[] managedArray)
+      private static void MarshalUnmanagedIntArrayToManagedIntArray(IntPtr unmanagedArray, int length, out int[] managedArray)
          {
             managedArray = new int[length];
             Marshal.Copy(unmanagedArray, managedArray, 0, length);
@@ -158,10 +158,10 @@ public partial class PWSearch
             if (iTotalReturned > 0)
             {
                int[] projectIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
 
                int[] documentIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
 
                for (int i = 0; i < iTotalReturned; i++)
                {

@@ -75,12 +75,10 @@ public partial class PWSearch
             }
             sStateList = sbState.ToString();
             
-            //char array
-            char[] charArray = "^".ToCharArray();
             // This single character is passed to the native search as the separator for the joined
             // extra-column values. The same character splits them again below, so both uses must
             // stay in step.
-            string sDelimiter = charArray[0].ToString();
+            string sDelimiter = "^";
 
             try
             {
@@ -199,10 +197,10 @@ public partial class PWSearch
                int[] projectIDs = new int[iTotalReturned];
                // The native results come back as a raw pointer. Exactly iTotalReturned ints are
                // copied out, one per match, in the same order as the string arrays.
-               MarshalUnmananagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
 
                int[] documentIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
 
                for (int i = 0; i < iTotalReturned; i++)
                {
@@ -342,10 +340,8 @@ public partial class PWSearch
             }
             sStateList = sbState.ToString();
 
-            //char array
-            char[] charArray = "^".ToCharArray();
             // Separator shared by the native call and the split below. The two uses must match.
-            string sDelimiter = charArray[0].ToString();
+            string sDelimiter = "^";
 
             try
             {
@@ -449,10 +445,10 @@ public partial class PWSearch
             if (iTotalReturned > 0)
             {
                int[] projectIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
 
                int[] documentIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
 
                for (int i = 0; i < iTotalReturned; i++)
                {
@@ -654,15 +650,15 @@ public partial class PWSearch
             if (iTotalReturned > 0)
             {
                int[] projectIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
 
                int[] documentIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
 
                int[] versionSequences = new int[iTotalReturned];
                // Version sequences come back as a third unmanaged int array, indexed like the
                // other results.
-               MarshalUnmananagedIntArrayToManagedIntArray(versionSequencesPtr, iTotalReturned, out versionSequences);
+               MarshalUnmanagedIntArrayToManagedIntArray(versionSequencesPtr, iTotalReturned, out versionSequences);
 
                for (int i = 0; i < iTotalReturned; i++)
                {
@@ -832,13 +828,13 @@ public partial class PWSearch
             if (iTotalReturned > 0)
             {
                int[] projectIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
 
                int[] documentIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
 
                int[] versionSequences = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(versionSequencesPtr, iTotalReturned, out versionSequences);
+               MarshalUnmanagedIntArrayToManagedIntArray(versionSequencesPtr, iTotalReturned, out versionSequences);
 
                for (int i = 0; i < iTotalReturned; i++)
                {
@@ -1015,21 +1011,21 @@ public partial class PWSearch
             if (iTotalReturned > 0)
             {
                int[] projectIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(projectIdsPtr, iTotalReturned, out projectIDs);
 
                int[] documentIDs = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
+               MarshalUnmanagedIntArrayToManagedIntArray(documentIdsPtr, iTotalReturned, out documentIDs);
 
                int[] versionSequences = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(versionSequencesPtr, iTotalReturned, out versionSequences);
+               MarshalUnmanagedIntArrayToManagedIntArray(versionSequencesPtr, iTotalReturned, out versionSequences);
 
                int[] originalNos = new int[iTotalReturned];
                // Every pointer is copied to exactly iTotalReturned ints, so all five arrays share
                // one index per match.
-               MarshalUnmananagedIntArrayToManagedIntArray(originalNumbersPtr, iTotalReturned, out originalNos);
+               MarshalUnmanagedIntArrayToManagedIntArray(originalNumbersPtr, iTotalReturned, out originalNos);
 
                int[] storageIds = new int[iTotalReturned];
-               MarshalUnmananagedIntArrayToManagedIntArray(storageIdsPtr, iTotalReturned, out storageIds);
+               MarshalUnmanagedIntArrayToManagedIntArray(storageIdsPtr, iTotalReturned, out storageIds);
 
                for (int i = 0; i < iTotalReturned; i++)
                {

@@ -87,17 +87,17 @@ namespace SettingsManager
         private XDocument MakeDom(string appName)
         {
             XDocument doc = new XDocument(new XDeclaration("1.0", "utf-8", "yes"));
-            XElement end = new XElement(DefaultSettingsName);
-            XComment cmnt = new XComment(" Settings maintained by application " + appName + " ");
-            XComment cmnt2 = new XComment(" Settings file concept developed by Example Software Ltd ");
+            XElement root = new XElement(DefaultSettingsName);
+            XComment appComment = new XComment(" Settings maintained by application " + appName + " ");
+            XComment conceptComment = new XComment(" Settings file concept developed by Example Software Ltd ");
             // The day format gives text such as "2024 Jan 05" followed by two spaces, which are
             // kept before the closing comment marker.
-            XComment cmnt3 = new XComment(" Created on " + System.DateTime.Now.ToString("yyyy MMM dd  "));
+            XComment createdComment = new XComment(" Created on " + System.DateTime.Now.ToString("yyyy MMM dd  "));
 
-            doc.Add(cmnt2);
-            doc.Add(cmnt);
-            doc.Add(cmnt3);
-            doc.Add(end);
+            doc.Add(conceptComment);
+            doc.Add(appComment);
+            doc.Add(createdComment);
+            doc.Add(root);
 
             return doc;
         }

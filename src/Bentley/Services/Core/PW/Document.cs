@@ -25,7 +25,7 @@ namespace Bentley.Services.Core.PW
             DocumentId = documentId;
             this.Path = PWWrapper.GetDocumentNamePath(ProjectId, DocumentId);
 
-            int hint = PWWrapper.aaApi_SelectDocument(ProjectId, DocumentId);
+            PWWrapper.aaApi_SelectDocument(ProjectId, DocumentId);
             DocDescr = PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.Desc, 0);
             DocVersion = PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.Version, 0);
         
