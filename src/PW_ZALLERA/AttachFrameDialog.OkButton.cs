@@ -127,7 +127,7 @@ namespace PW_ZALLERA
                     ElementEnumerator subElements = titleBlock.GetSubElements();
                     while (subElements.MoveNext())
                     {
-                        if (subElements.Current.Type != MsdElementType.Tag)
+                        if (subElements.Current.Type != MsdElementType.msdElementTypeTag)
                             continue;
                         TagElement tag = subElements.Current.AsTagElement();
                         switch (tag.TagDefinitionName)
@@ -148,7 +148,7 @@ namespace PW_ZALLERA
             }
 
             app.ActiveModelReference.Attachments.Refresh();
-            app.RedrawAllViews(MsdDrawingMode.Normal);
+            app.RedrawAllViews(MsdDrawingMode.msdDrawingModeNormal);
 
             Close();
         }

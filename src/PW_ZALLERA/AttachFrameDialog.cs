@@ -732,7 +732,7 @@ namespace PW_ZALLERA
             double highX = double.MinValue;
             while (eEnum.MoveNext())
             {
-                if (eEnum.Current.Type != MsdElementType.Tag)
+                if (eEnum.Current.Type != MsdElementType.msdElementTypeTag)
                 {
                     if (eEnum.Current.Range.Low.X < lowX)
                         lowX = eEnum.Current.Range.Low.X;

@@ -674,7 +674,7 @@ namespace PW_ZALLERA
             // appear, then the dialog closes.
             var app = Utilities.ComApp;
             app.ActiveModelReference.Attachments.Refresh();
-            app.RedrawAllViews(MsdDrawingMode.Normal);
+            app.RedrawAllViews(MsdDrawingMode.msdDrawingModeNormal);
 
             Close();
         }

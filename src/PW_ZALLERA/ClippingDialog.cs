@@ -265,7 +265,7 @@ namespace PW_ZALLERA
             // Refresh and redraw run once, after every clip has been applied, rather than once per
             // attachment.
             atts.Refresh();
-            app.RedrawAllViews(MsdDrawingMode.Normal);
+            app.RedrawAllViews(MsdDrawingMode.msdDrawingModeNormal);
             Close();
         }
 

@@ -508,8 +508,8 @@ namespace PW_ZALLERA
                 {
                     ElementScanCriteria sc = new ElementScanCriteriaClass();
                     sc.ExcludeAllTypes();
-                    sc.IncludeType(MsdElementType.Shape);
-                    sc.IncludeType(MsdElementType.Text);
+                    sc.IncludeType(MsdElementType.msdElementTypeShape);
+                    sc.IncludeType(MsdElementType.msdElementTypeText);
                     // With no level configured, all levels are scanned and the level name is prefixed
                     // to the region text. With a level, only that level is scanned and the plain text
                     // is used.
@@ -534,7 +534,7 @@ namespace PW_ZALLERA
                         {
                             regionDict.Add(graphicGroup, new SearchRegion(graphicGroup));
                         }
-                        if (elem.Type == MsdElementType.Text)
+                        if (elem.Type == MsdElementType.msdElementTypeText)
                         {
                             var text = elem.AsTextElement();
                             regionDict[graphicGroup].Text = string.IsNullOrEmpty(level)
@@ -611,8 +611,8 @@ namespace PW_ZALLERA
 
             ElementScanCriteria sc = new ElementScanCriteriaClass();
             sc.ExcludeAllTypes();
-            sc.IncludeType(MsdElementType.Shape);
-            sc.IncludeType(MsdElementType.Text);
+            sc.IncludeType(MsdElementType.msdElementTypeShape);
+            sc.IncludeType(MsdElementType.msdElementTypeText);
 
             ElementEnumerator elems = connectorApp.ActiveModelReference.Scan(sc);
             var elements = elems.BuildArrayFromContents();
@@ -624,7 +624,7 @@ namespace PW_ZALLERA
                 {
                     localRegions.Add(graphicGroup, new SearchRegion(graphicGroup));
                 }
-                if (elem.Type == MsdElementType.Text)
+                if (elem.Type == MsdElementType.msdElementTypeText)
                 {
                     var text = elem.AsTextElement();
                     localRegions[graphicGroup].Text = string.Format("[{0}] {1}", text.Level.Name, text.Text);
@@ -699,9 +699,9 @@ namespace PW_ZALLERA
             {
                 ElementScanCriteria sc = new ElementScanCriteriaClass();
                 sc.ExcludeAllTypes();
-                sc.IncludeType(MsdElementType.Shape);
-                sc.IncludeType(MsdElementType.Text);
-                sc.IncludeType(MsdElementType.Cell);
+                sc.IncludeType(MsdElementType.msdElementTypeShape);
+                sc.IncludeType(MsdElementType.msdElementTypeText);
+                sc.IncludeType(MsdElementType.msdElementTypeCellHeader);
 
                 ElementEnumerator elems = aModel.Scan(sc);
                 var elements = elems.BuildArrayFromContents();
@@ -710,13 +710,13 @@ namespace PW_ZALLERA
                     // Only cells named "TitleBlockOrigin" and text or shapes on the level
                     // "Placering- och klippinfo" take part. Everything else is skipped before a
                     // group entry is created.
-                    if (elem.Type == MsdElementType.Cell)
+                    if (elem.Type == MsdElementType.msdElementTypeCellHeader)
                     {
                         var cell = elem.AsCellElement();
                         if (cell.Name != "TitleBlockOrigin")
                             continue;
                     }
-                    else if (elem.Type == MsdElementType.Text || elem.Type == MsdElementType.Shape)
+                    else if (elem.Type == MsdElementType.msdElementTypeText || elem.Type == MsdElementType.msdElementTypeShape)
                     {
                         if (elem.Level.Name != "Placering- och klippinfo")
                             continue;
@@ -728,7 +728,7 @@ namespace PW_ZALLERA
                     {
                         regionDict.Add(graphicGroup, new FrameRegion(graphicGroup));
                     }
-                    if (elem.Type == MsdElementType.Text)
+                    if (elem.Type == MsdElementType.msdElementTypeText)
                     {
                         var text = elem.AsTextElement();
                         regionDict[graphicGroup].Text = string.Format("[{0}] {1}", text.Level.Name, text.Text);
@@ -739,7 +739,7 @@ namespace PW_ZALLERA
                         p.Z = 0;
                         regionDict[graphicGroup].TextOrigin = p;
                     }
-                    else if (elem.Type == MsdElementType.Cell)
+                    else if (elem.Type == MsdElementType.msdElementTypeCellHeader)
                     {
                         var cell = elem.AsCellElement();
                         regionDict[graphicGroup].TitleBlockOrigin = cell.Origin;

@@ -40,12 +40,10 @@ namespace Bentley.Interop.MicroStationDGN
 
     public enum MsdElementType
     {
-        Cell = 2,
-        Shape = 6,
-        Text = 17,
-        Tag = 37,
-        msdElementTypeShape = Shape,
-        msdElementTypeText = Text,
+        msdElementTypeCellHeader = 2,
+        msdElementTypeShape = 6,
+        msdElementTypeText = 17,
+        msdElementTypeTag = 37,
     }
 
     public enum MsdModelType
@@ -65,7 +63,7 @@ namespace Bentley.Interop.MicroStationDGN
 
     public enum MsdDrawingMode
     {
-        Normal,
+        msdDrawingModeNormal,
     }
 
     public interface Application
@@ -73,7 +71,7 @@ namespace Bentley.Interop.MicroStationDGN
         ModelReference ActiveModelReference { get; }
         DesignFile ActiveDesignFile { get; }
         CommandState CommandState { get; }
-        void RedrawAllViews(MsdDrawingMode DrawMode = MsdDrawingMode.Normal);
+        void RedrawAllViews(MsdDrawingMode DrawMode = MsdDrawingMode.msdDrawingModeNormal);
         DesignFile OpenDesignFileForProgram(string FileName, bool ReadOnly);
         bool Range3dIntersect2(ref Range3d Result, ref Range3d Range0, ref Range3d Range1);
         bool Matrix3dIsXYRotation(ref Matrix3d Matrix, ref double Radians);
