@@ -100,7 +100,7 @@ public class DialogTests : HostTest
         });
         Keyin("PW_ZALLERA CLIP MODELS");
         Assert.False(fenceOffered);
-        Assert.Contains("Info: No fence defined", Messages);
+        Assert.Contains("Information: No fence defined", Messages);
         Assert.True(stayedOpen);
         Assert.Contains("Attachment clipped: " + ModelShapes + " " + OstUors, Messages);
         NoError();

@@ -88,7 +88,7 @@ public class KeyinTests : HostTest
         Assert.True(Printed("Error: Login: "));
         Assert.True(Printed("Error: Error User ID = 0"));
         Assert.False(openAfterRight);
-        Assert.True(Printed("Info: Logged into Datasource Exempel with Username pwuser successfully."));
+        Assert.True(Printed("Information: Logged into Datasource Exempel with Username pwuser successfully."));
     });
 
     [Fact]
@@ -96,7 +96,7 @@ public class KeyinTests : HostTest
     {
         Start();
         Keyin("PW_ZALLERA LOGOUT");
-        Assert.True(Printed("Info: Utloggad från ProjectWise"));
+        Assert.True(Printed("Information: Utloggad från ProjectWise"));
         Assert.False(Printed("Error"));
     });
 
@@ -121,7 +121,7 @@ public class KeyinTests : HostTest
         Assert.True(Printed(@"Attachment added to model Default: PW_WORKDIR:dms00042\plan1.dgn model Modell 2 logical PW_WORKDIR:dms00042\plan1.dgn-Modell 2"));
         Keyin("PW_ZALLERA ATTACH LOCALMODELS");
         Assert.Equal(new[] { LocalModels }, AttachNames);
-        Assert.True(Printed(@"Info: Internal model already attached: PW_WORKDIR:dms00042\plan1.dgn-Modell 2"));
+        Assert.True(Printed(@"Information: Internal model already attached: PW_WORKDIR:dms00042\plan1.dgn-Modell 2"));
     });
 
     [Fact]
@@ -198,21 +198,21 @@ public class KeyinTests : HostTest
     {
         Start();
         Keyin("PW_ZALLERA VERIFY RESOLUTION");
-        Assert.True(Printed("Info: All relevant files has the same settings."));
+        Assert.True(Printed("Information: All relevant files has the same settings."));
         // The stored template changes; the add-in fetches the newer copy before checking it.
         string stored = Path.Combine(Work, "ds/Exempel/files/43/modellregioner.dgn");
         File.WriteAllText(stored, File.ReadAllText(stored).Replace("uorPerMaster=\"1000\"", "uorPerMaster=\"100\""));
         Messages.Clear();
         Keyin("PW_ZALLERA VERIFY RESOLUTION");
-        Assert.True(Printed(@"Info: " + WorkDir + @"dms00043\modellregioner.dgn UorsPerMaster: 100"));
-        Assert.True(Printed("Info: One or more files has different settings than the master file."));
+        Assert.True(Printed(@"Information: " + WorkDir + @"dms00043\modellregioner.dgn UorsPerMaster: 100"));
+        Assert.True(Printed("Information: One or more files has different settings than the master file."));
 
         // A template that cannot be read counts as different too.
         File.WriteAllText(stored, "no xml");
         Messages.Clear();
         Keyin("PW_ZALLERA VERIFY RESOLUTION");
         Assert.True(Printed("Error: VerifyResolution: "));
-        Assert.True(Printed("Info: One or more files has different settings than the master file."));
+        Assert.True(Printed("Information: One or more files has different settings than the master file."));
     });
 
     [Fact]
@@ -256,7 +256,7 @@ public class KeyinTests : HostTest
             .Replace("<shape level=\"Utsnitt", "<shape selected=\"true\" level=\"Utsnitt"));
         Host.Start(Path.Combine(Work, "test.cfg"), Drawing);
         Keyin("PW_ZALLERA TEST3");
-        Assert.Equal(new[] { "Info: X=150050Y=6920350", "Info: X=150700Y=6920100" }, Messages.Where(m => m.StartsWith("Info: X=")));
+        Assert.Equal(new[] { "Information: X=150050Y=6920350", "Information: X=150700Y=6920100" }, Messages.Where(m => m.StartsWith("Information: X=")));
     });
 
     /// <summary>A template or its id missing from the configuration: the job reports it and does nothing.</summary>

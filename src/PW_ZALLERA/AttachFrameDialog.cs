@@ -489,7 +489,7 @@ namespace PW_ZALLERA
 
             // Posts a blank info message so an error from an earlier region does not stay in the
             // message centre after a valid selection.
-            DgnHelper.ShowMessage(OutputMessagePriority.Info, " ", "", OutputMessageAlert.None);
+            DgnHelper.ShowMessage(OutputMessagePriority.Information, " ", "", OutputMessageAlert.None);
 
             try
             {

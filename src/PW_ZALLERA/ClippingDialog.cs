@@ -226,7 +226,7 @@ namespace PW_ZALLERA
                 }
                 else
                 {
-                    DgnHelper.ShowMessage(OutputMessagePriority.Info, "No fence defined", "", OutputMessageAlert.Dialog);
+                    DgnHelper.ShowMessage(OutputMessagePriority.Information, "No fence defined", "", OutputMessageAlert.Dialog);
                 }
             }
 

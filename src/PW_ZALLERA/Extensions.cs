@@ -185,7 +185,7 @@ namespace PW_ZALLERA
 
             // Reported only when the list started non-empty and every document was removed.
             if (beforeFilterCount > 0 && documents.Count == 0)
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, "No files matched the search region!", "");
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, "No files matched the search region!", "");
         }
 
         public static LatLong ToLatLong
@@ -217,7 +217,7 @@ namespace PW_ZALLERA
             string desc = string.Empty; // aktiv modell
 
             List<MSComBaseLib.Attachment> attachments = new List<MSComBaseLib.Attachment>();
-            DgnHelper.ShowMessage(OutputMessagePriority.Info, "Attaching references...", "");
+            DgnHelper.ShowMessage(OutputMessagePriority.Information, "Attaching references...", "");
 
             // One try surrounds the whole loop: the first failure ends processing of the remaining
             // documents. The attachments made so far are still returned, and the message names the
@@ -266,7 +266,7 @@ namespace PW_ZALLERA
             }
 
             // Clears the "Attaching references..." status line.
-            DgnHelper.ShowMessage(OutputMessagePriority.Info, " ", "");
+            DgnHelper.ShowMessage(OutputMessagePriority.Information, " ", "");
 
             return attachments;
         }
@@ -479,9 +479,9 @@ namespace PW_ZALLERA
 
             if (verbose)
             {
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, "----- Checking resolution -----", "");
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, "Master GlobalOrigin: " + activeGlobalOrigin.X.ToString() + ", " + activeGlobalOrigin.Y.ToString() + ", " + activeGlobalOrigin.Z.ToString(), "");
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, "Master UorsPerMaster: " + activeUorsPerMaster.ToString(), "");
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, "----- Checking resolution -----", "");
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, "Master GlobalOrigin: " + activeGlobalOrigin.X.ToString() + ", " + activeGlobalOrigin.Y.ToString() + ", " + activeGlobalOrigin.Z.ToString(), "");
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, "Master UorsPerMaster: " + activeUorsPerMaster.ToString(), "");
             }
 
             try
@@ -503,7 +503,7 @@ namespace PW_ZALLERA
                             if (!activeGlobalOrigin.Equals(modelReference.GlobalOrigin))
                             {
                                 if (verbose)
-                                    DgnHelper.ShowMessage(OutputMessagePriority.Info, fileName + " GlobalOrigin: " + modelReference.GlobalOrigin.X.ToString() + ", " + modelReference.GlobalOrigin.Y.ToString() + ", " + modelReference.GlobalOrigin.Z.ToString(), "");
+                                    DgnHelper.ShowMessage(OutputMessagePriority.Information, fileName + " GlobalOrigin: " + modelReference.GlobalOrigin.X.ToString() + ", " + modelReference.GlobalOrigin.Y.ToString() + ", " + modelReference.GlobalOrigin.Z.ToString(), "");
 
                                 // The flag is set and checking continues, so verbose mode lists
                                 // every mismatch rather than only the first.
@@ -513,7 +513,7 @@ namespace PW_ZALLERA
                             if (modelReference.UORsPerMasterUnit != activeUorsPerMaster)
                             {
                                 if (verbose)
-                                    DgnHelper.ShowMessage(OutputMessagePriority.Info, fileName + " UorsPerMaster: " + modelReference.UORsPerMasterUnit.ToString(), "");
+                                    DgnHelper.ShowMessage(OutputMessagePriority.Information, fileName + " UorsPerMaster: " + modelReference.UORsPerMasterUnit.ToString(), "");
 
                                 success = false;
                             }
@@ -531,11 +531,11 @@ namespace PW_ZALLERA
 
             if (success)
             {
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, "All relevant files has the same settings.", "", alert);
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, "All relevant files has the same settings.", "", alert);
             }
             else
             {
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, "One or more files has different settings than the master file.", "", alert);
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, "One or more files has different settings than the master file.", "", alert);
                 System.Console.Beep();
             }
 

@@ -49,7 +49,7 @@ namespace PW_ZALLERA
 
                 // Execute blocks, so the placeholder marks the wait.
                 listBox_Documents.Items.Add("Söker...");
-                DgnHelper.ShowMessage(Bentley.DgnPlatformNET.OutputMessagePriority.Info, "Söker...", "");
+                DgnHelper.ShowMessage(Bentley.DgnPlatformNET.OutputMessagePriority.Information, "Söker...", "");
 
                 // Kör den sökning som användaren har valt i Combobox
                 SavedSearch ss = (SavedSearch)comboBox_SavedSearches.SelectedItem;
@@ -63,7 +63,7 @@ namespace PW_ZALLERA
 	            {
                     listBox_Documents.Items.Add(documents[i].Name);
 	            }
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, " ", "");
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, " ", "");
                 
             }
         }

@@ -38,7 +38,7 @@ namespace PW_ZALLERA
             // least three version parts, and the third part must be an integer.
             DateTime bd = new DateTime(2000, 1, 1).AddDays(Convert.ToInt32(verBuild));
             string bdstr = semVer[0] + "." + semVer[1]  + ", built " + bd.ToShortDateString();
-            DgnHelper.ShowMessage(OutputMessagePriority.Info, "Version: " + bdstr + ", Copyright Northwind Tools, Contoso Partners 2023", "", OutputMessageAlert.Balloon);
+            DgnHelper.ShowMessage(OutputMessagePriority.Information, "Version: " + bdstr + ", Copyright Northwind Tools, Contoso Partners 2023", "", OutputMessageAlert.Balloon);
         }
         public static void Logout(string unparsed)
         {
@@ -337,7 +337,7 @@ namespace PW_ZALLERA
                 Point3d[] points = shape.GetVertices();
                 // Shows the first vertex of each selected element. Every selected element must be
                 // a shape.
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, "X=" + points[0].X.ToString() + "Y=" + points[0].Y.ToString());
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, "X=" + points[0].X.ToString() + "Y=" + points[0].Y.ToString());
             }
         }
         public static void Test(string unparsed)

@@ -75,7 +75,7 @@ namespace PW_ZALLERA
             // If ProjectWise is running, then continue.....
             //
             string strPWVer = "ProjectWise Explorer Version " + pVersionMajor.ToString() + "." + pVersionMinor.ToString() + "." + pVersionBuild.ToString() + "." + pVersionRevision.ToString();
-            DgnHelper.ShowMessage(OutputMessagePriority.Info, strPWVer, "");
+            DgnHelper.ShowMessage(OutputMessagePriority.Information, strPWVer, "");
             try
             {
                 // The session is opened on the chosen datasource; the current user id is then read
@@ -94,7 +94,7 @@ namespace PW_ZALLERA
 
                 string teststr = "Logged into Datasource " + lDataSource + " with Username " + lUser + " successfully.";
 
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, teststr, "");
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, teststr, "");
                 retVal = true;
             }
             catch (Exception ex)
@@ -119,7 +119,7 @@ namespace PW_ZALLERA
                     DgnHelper.ShowMessage(OutputMessagePriority.Error, "Error aaApi_LogoutByHandle", "");
                     return;
                 }
-                DgnHelper.ShowMessage(OutputMessagePriority.Info, "Utloggad från ProjectWise", "");
+                DgnHelper.ShowMessage(OutputMessagePriority.Information, "Utloggad från ProjectWise", "");
                 PWWrapper.aaApi_Uninitialize();
             }
             catch (Exception ex)
@@ -242,7 +242,7 @@ namespace PW_ZALLERA
                         }
                         else
                         {
-                            DgnHelper.ShowMessage(OutputMessagePriority.Info, "Internal model already attached: " + logicalName, "");
+                            DgnHelper.ShowMessage(OutputMessagePriority.Information, "Internal model already attached: " + logicalName, "");
                         }
                     }
                 }

@@ -129,7 +129,6 @@ namespace Bentley.DgnPlatformNET
     {
         Error,
         Warning,
-        Info,
         Information,
         Debug,
     }
