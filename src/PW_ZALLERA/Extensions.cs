@@ -384,7 +384,7 @@ namespace PW_ZALLERA
                     attachment.ScaleFactor = scale;
 
                     double measuredRotation = 0.0;
-                    bool success = app.Matrix3dIsXYRotation(ref referenceRotation, ref measuredRotation);
+                    app.Matrix3dIsXYRotation(ref referenceRotation, ref measuredRotation);
 
                     // The angle taken from referenceRotation is applied about masterOrigin.
                     // Rewrite then stores it before the clip is set.
@@ -468,7 +468,6 @@ namespace PW_ZALLERA
         public static bool VerifyResolution(this List<Document> documents, bool verbose)
         {
             MSComBaseLib.Application app = Utilities.ComApp;
-            ModelInfo modelInfo = DgnHelper.GetActiveModel().GetModelInfo();
             MSComBaseLib.Point3d activeGlobalOrigin = app.ActiveModelReference.GlobalOrigin;
             double activeUorsPerMaster = app.ActiveModelReference.UORsPerMasterUnit;
 

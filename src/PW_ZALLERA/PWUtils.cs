@@ -200,17 +200,16 @@ namespace PW_ZALLERA
                 return;
             }
             string filePath = doc.AttachmentPath;
-            List<Attachment> attachments = new List<Attachment>();
             try
             {
-                string attachNestDepth = string.Empty;
-                Bentley.Interop.MicroStationDGN.Point3d dRefOrigin = new Bentley.Interop.MicroStationDGN.Point3d()
+                string description = string.Empty;
+                Bentley.Interop.MicroStationDGN.Point3d masterOrigin = new Bentley.Interop.MicroStationDGN.Point3d()
                 {
                     X = 0,
                     Y = 0,
                     Z = 0
                 };
-                Bentley.Interop.MicroStationDGN.Point3d rotation = new Bentley.Interop.MicroStationDGN.Point3d()
+                Bentley.Interop.MicroStationDGN.Point3d referenceOrigin = new Bentley.Interop.MicroStationDGN.Point3d()
                 {
                     X = 0,
                     Y = 0,
@@ -237,8 +236,8 @@ namespace PW_ZALLERA
                         // duplicates are only reported.
                         if (atypFinns == false)
                         {
-                            Attachment aref = attaches.Add(filePath, modelRef.Name, logicalName,
-                                attachNestDepth, ref dRefOrigin, ref rotation, true, true);
+                            attaches.Add(filePath, modelRef.Name, logicalName,
+                                description, ref masterOrigin, ref referenceOrigin, true, true);
                         }
                         else
                         {
