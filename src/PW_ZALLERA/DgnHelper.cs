@@ -588,9 +588,9 @@ namespace PW_ZALLERA
 
 
           // get textstyles from current file
-          foreach (DgnTextStyle mtl in DgnHelper.GetActiveDesignFile().GetTextStyles())
+          foreach (DgnTextStyle textStyle in DgnHelper.GetActiveDesignFile().GetTextStyles())
           {
-              list.Add(mtl.Name);
+              list.Add(textStyle.Name);
           }
 
           // and other libs
@@ -600,12 +600,12 @@ namespace PW_ZALLERA
           foreach (DgnFile oneDgnFile in thisLibIterator)
           {
               // Loop through all the text styles:
-              foreach (DgnTextStyle mS in oneDgnFile.GetTextStyles())
+              foreach (DgnTextStyle libraryStyle in oneDgnFile.GetTextStyles())
               {
                   // Library styles are marked with a leading "*". Styles from the current file
                   // come first, unmarked.
-                  if (!list.Contains(mS.Name) && !list.Contains("*" + mS.Name))
-                      list.Add("*" + mS.Name);
+                  if (!list.Contains(libraryStyle.Name) && !list.Contains("*" + libraryStyle.Name))
+                      list.Add("*" + libraryStyle.Name);
               }
           }
 
