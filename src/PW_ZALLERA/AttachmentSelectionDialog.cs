@@ -709,7 +709,7 @@ namespace PW_ZALLERA
         {
             get
             {
-                // Show the form if it was hidden for the shape pick
+                // Show the form if it is not shown yet
                 if (!Visible) this.Show();
                 this.Location = dlgLocation;
 
@@ -724,7 +724,7 @@ namespace PW_ZALLERA
         {
             set
             {
-                // Show the form if it was hidden for the shape pick
+                // Show the form if it is not shown yet
                 if (!Visible) this.Show();
                 this.Location = dlgLocation;
 
@@ -771,7 +771,7 @@ namespace PW_ZALLERA
         {
             get
             {
-                // Show the form if it was hidden for the shape pick
+                // Show the form if it is not shown yet
                 if (!Visible) this.Show();
                 this.Location = dlgLocation;
                 
@@ -787,7 +787,7 @@ namespace PW_ZALLERA
         {
             set
             {
-                // Show the form if it was hidden for the shape pick
+                // Show the form if it is not shown yet
                 if (!Visible) this.Show();
                 this.Location = dlgLocation;
 
